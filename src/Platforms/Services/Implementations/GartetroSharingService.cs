@@ -1,0 +1,103 @@
+using Android.App;
+using Android.Content;
+using Microsoft.Extensions.Logging;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Gartetro.Native.Platforms.Android.BroadcastReceivers;
+using Gartetro.Native.Services.Interfaces;
+using Gartetro.Native.NativeLogger;
+
+using AndroidPlatform = Microsoft.Maui.ApplicationModel.Platform;
+
+namespace Gartetro.Native.Platforms.Services.Implementations;
+
+public class GartetroSharingService : IGartetroSharingService
+{
+    private readonly ILogger<ApplicationLog> _logger;
+    
+    public GartetroSharingService(ILogger<ApplicationLog> logger)
+    {
+        _logger = logger;
+    }
+
+    public async Task<bool> RequestAsync(ShareTextRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request, nameof(request));
+
+        // Only null or empty values are rejected here. Whitespace-only text passes this check but
+        // is dropped below, so the shared text can be empty.
+        if (string.IsNullOrEmpty(request.Text) && string.IsNullOrEmpty(request.Uri))
+        {
+            throw new ArgumentException(
+                $"Both the {nameof(request.Text)} and {nameof(request.Uri)} are invalid. Make sure to include at least one of them in the request.");
+        }
+
+        return await PlatformRequestAsync(request);
+    }
+
+    /// <summary>
+    /// The returned task completes when the share receiver sets the stored source, not when the
+    /// chooser closes.
+    /// </summary>
+    private async Task<bool> PlatformRequestAsync(ShareTextRequest request)
+    {
+        var textList = new List<string>();
+        var tcs = new TaskCompletionSource<bool>();
+        // Registered before the chooser starts, so the key is already in the store when a target
+        // is picked.
+        var tcsKey = TaskCompletionSourceStore.Add(tcs);
+
+        if (!string.IsNullOrWhiteSpace(request.Text))
+        {
+            textList.Add(request.Text);
+        }
+
+        if (!string.IsNullOrWhiteSpace(request.Uri))
+        {
+            textList.Add(request.Uri);
+        }
+
+        try
+        {
+            var broadcastIntent = new Intent(AndroidPlatform.AppContext, typeof(ShareBroadcastReceiver));
+            // Request code 0 and an identical intent mean every share reuses one pending intent.
+            // UpdateCurrent refreshes it in place.
+            var pendingIntent = PendingIntent.GetBroadcast(AndroidPlatform.AppContext, 0, broadcastIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+
+            var sendIntent = new Intent(Intent.ActionSend);
+            sendIntent.SetType(GartetroFileMimeTypes.TextPlain);
+            // Text comes first, then the link, one per line. For example, "Hi" and a link give two
+            // lines.
+            sendIntent.PutExtra(Intent.ExtraText, string.Join(Environment.NewLine, textList));
+
+            if (!string.IsNullOrWhiteSpace(request.Subject))
+            {
+                sendIntent.PutExtra(Intent.ExtraSubject, request.Subject);
+            }
+
+            // "tcs_key" is the same extra name the receiver reads to find the source.
+            sendIntent.PutExtra("tcs_key", tcsKey);
+            var chooserIntent = Intent.CreateChooser(sendIntent, request.Title ?? string.Empty, pendingIntent.IntentSender);
+            AndroidPlatform.CurrentActivity.StartActivity(chooserIntent);
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "{message}", e.Message);
+            throw;
+        }
+
+        return await tcs.Task;
+    }
+
+    internal static class GartetroFileMimeTypes
+    {
+        internal const string All = "*/*";
+        internal const string ImageAll = "image/*";
+        internal const string ImagePng = "image/png";
+        internal const string ImageJpg = "image/jpeg";
+        internal const string VideoAll = "video/*";
+        internal const string EmailMessage = "message/rfc822";
+        internal const string Pdf = "application/pdf";
+        internal const string TextPlain = "text/plain";
+        internal const string OctetStream = "application/octet-stream";
+    }
+}
