@@ -8,6 +8,9 @@ namespace Gartetro.Native.Enums;
 /// </summary>
 public enum BiometricStatus
 {
+    [JsonStringEnumMemberName("UNKNOWN")]
+    Unknown,
+
     [JsonStringEnumMemberName("ERROR")]
     Error,
 

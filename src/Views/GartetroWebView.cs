@@ -242,6 +242,9 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
             if (!hasPermisisons)
             {
                 // Request Permission for storage
+                _fileDownloadContext = context;
+                _fileDownloadFromUrl = fromUrl;
+                _fileDownloadToFilename = toFilename;
                 _permissionService.AskForPermission(currentActivity, Android.Manifest.Permission.WriteExternalStorage, REQUEST_PERMISSIONS_WRITE_FILEDOWNLOAD);
 
                 // let calling code know that it can not move on from requesting permissions currently.
@@ -710,7 +713,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
             if (acceptTypes.Any(x => x.StartsWith('*')) || acceptTypes.Any(x => x.StartsWith("image/")) || acceptTypes.Any(x => _uploadImageFileTypes.Contains(x)))
             {
                 var intentCapture = new Intent(Android.Provider.MediaStore.ActionImageCapture);
-                var photoUri = FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", new Java.IO.File(new FileResult(Path.Combine(FileSystem.CacheDirectory, $"photo_{DateTime.Now:yyyyMMdd_HHmmss}.png")).FullPath));
+                var photoUri = FileProvider.GetUriForFile(Android.App.Application.Context, FILEPROVIDER_AUTHORITY, new Java.IO.File(new FileResult(Path.Combine(FileSystem.CacheDirectory, $"photo_{DateTime.Now:yyyyMMdd_HHmmss}.png")).FullPath));
                 intentCapture.PutExtra(Intent.ExtraStream, photoUri);
 
                 if (intentCapture.ResolveActivity(currentActivity.PackageManager) != null)

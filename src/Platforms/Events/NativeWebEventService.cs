@@ -80,7 +80,7 @@ namespace Gartetro.Native.Platforms.Events
                 .Invoke(this, EventArgs.Empty);
         }
 
-        public void ActivityResult(int requestCode, Result resultCode, Intent intent)
+        public void ActivityResult(int requestCode, Result resultCode, Intent? intent)
         {
             OnActivityResult?
                 .Invoke(this, new ActivityResultRequests(requestCode, resultCode, intent));

@@ -98,7 +98,7 @@ public class FileService : IFileService
         // the file.
         var headers = await _httpService.GetHeadersAsync(
             uri: new Uri(url),
-            requestOptions: new HttpUtilityRequest { Cookies = task.Cookies });
+            request: new HttpUtilityRequest { Cookies = task.Cookies });
         var headersDisposition = _httpService.GetContentDisposition(headers);
 
         if (headersDisposition != null)

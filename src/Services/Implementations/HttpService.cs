@@ -159,7 +159,7 @@ public sealed class HttpService : IHttpService
 		return default;
 	}
 	
-	public T PostAsJson<T>(Uri uri, HttpUtilityRequest request, object content)
+	public T PostAsJson<T>(Uri uri, HttpUtilityRequest request, object content = null)
 	{
 		HttpClient client = GetClient(request);
 		
@@ -186,7 +186,7 @@ public sealed class HttpService : IHttpService
 		return default;
 	}
 
-	public async Task<T> PostAsJsonAsync<T>(Uri uri, HttpUtilityRequest request, object content)
+	public async Task<T> PostAsJsonAsync<T>(Uri uri, HttpUtilityRequest request, object content = null)
 	{
 		HttpClient client = GetClient(request);
 		

@@ -20,7 +20,7 @@ public class PushNotificationService : IPushNotificationService
     /// Sends a delivery report for a push message. With fireAndForget the post runs on the thread
     /// pool and this method returns at once; otherwise it blocks until the post finishes.
     /// </summary>
-    public void SendDeliveryReport(Uri uri, bool fireAndForget, HttpUtilityRequest request)
+    public void SendDeliveryReport(Uri uri, bool fireAndForget, HttpUtilityRequest request = null)
     {
         try
         {

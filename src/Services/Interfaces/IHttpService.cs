@@ -52,8 +52,8 @@ namespace Gartetro.Native.Services.Interfaces
         /// </summary>
         Task<Dictionary<string, string>> GetHeadersAsync(Uri uri, HttpUtilityRequest request);
 
-        T PostAsJson<T>(Uri uri, HttpUtilityRequest request, object content);
+        T PostAsJson<T>(Uri uri, HttpUtilityRequest request, object content = null);
 
-        Task<T> PostAsJsonAsync<T>(Uri uri, HttpUtilityRequest request, object content);
+        Task<T> PostAsJsonAsync<T>(Uri uri, HttpUtilityRequest request, object content = null);
     }
 }

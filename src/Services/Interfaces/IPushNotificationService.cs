@@ -9,6 +9,6 @@ namespace Gartetro.Native.Services.Interfaces
         /// Reports that a push message arrived; fireAndForget sets whether the caller waits for the
         /// result.
         /// </summary>
-        void SendDeliveryReport(Uri uri, bool fireAndForget, HttpUtilityRequest request);
+        void SendDeliveryReport(Uri uri, bool fireAndForget, HttpUtilityRequest request = null);
     }
 }

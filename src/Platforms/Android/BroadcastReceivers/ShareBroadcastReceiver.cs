@@ -1,4 +1,7 @@
 using Android.Content;
+using Microsoft.Extensions.DependencyInjection;
+using Gartetro.Native.Platforms.Events;
+using Gartetro.Native.Utilities;
 using Gartetro.Native.Platforms.Services.Implementations;
 
 namespace Gartetro.Native.Platforms.Android.BroadcastReceivers;
@@ -24,5 +27,6 @@ public class ShareBroadcastReceiver : BroadcastReceiver
         var tcs = TaskCompletionSourceStore.Get(tcsKey);
         tcs.SetResult(true);
         TaskCompletionSourceStore.Remove(tcsKey);
+        ServicesUtility.GetServiceProvider()?.GetRequiredService<INativeWebEventService>().SocialShared();
     }
 }

@@ -57,7 +57,7 @@ public class GartetroWebViewClient : WebViewClient
 			Uri uri = _httpService.ConvertToUri(url);
 			Uri? oldUri = _applicationNavigationService.PreviousUri;
 
-			_applicationNavigationService.OnPageRequested(uri, isBack: false);
+			_applicationNavigationService.OnPageRequested(uri, saveAsPreviousUri: false);
 
 			bool navigatingToApp = _webViewNavigationService.IsNavigationToApp(oldUri, uri);
 			bool navigatingAwayFromApp = _webViewNavigationService.IsNavigationAwayFromApp(oldUri, uri);
@@ -182,7 +182,7 @@ public class GartetroWebViewClient : WebViewClient
 
 					// Only failures of the main page are retried; errors of subresources on other
 					// URLs are tracked but do not block the page, except a lost connection.
-					if (failingUrl == _gartetroWebView.Source.ToString())
+					if (failingUrl == (_gartetroWebView.Source as UrlWebViewSource)?.Url)
 					{
 						// Example: three failures reload three times; the fourth shows the error
 						// and resets the count.
@@ -205,7 +205,7 @@ public class GartetroWebViewClient : WebViewClient
 				break;
 
 			case AdvancedWebViewClientErrorType.HttpError:
-				if (failingUrl == _gartetroWebView.Source.ToString())
+				if (failingUrl == (_gartetroWebView.Source as UrlWebViewSource)?.Url)
 				{
 					TrackErrorOnPageError(errorType, errorCode, description, failingUrl, errorObject);
 					

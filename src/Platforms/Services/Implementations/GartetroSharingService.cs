@@ -59,6 +59,8 @@ public class GartetroSharingService : IGartetroSharingService
         try
         {
             var broadcastIntent = new Intent(AndroidPlatform.AppContext, typeof(ShareBroadcastReceiver));
+            // "tcs_key" is the same extra name the receiver reads to find the source.
+            broadcastIntent.PutExtra("tcs_key", tcsKey);
             // Request code 0 and an identical intent mean every share reuses one pending intent.
             // UpdateCurrent refreshes it in place.
             var pendingIntent = PendingIntent.GetBroadcast(AndroidPlatform.AppContext, 0, broadcastIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
@@ -74,8 +76,6 @@ public class GartetroSharingService : IGartetroSharingService
                 sendIntent.PutExtra(Intent.ExtraSubject, request.Subject);
             }
 
-            // "tcs_key" is the same extra name the receiver reads to find the source.
-            sendIntent.PutExtra("tcs_key", tcsKey);
             var chooserIntent = Intent.CreateChooser(sendIntent, request.Title ?? string.Empty, pendingIntent.IntentSender);
             AndroidPlatform.CurrentActivity.StartActivity(chooserIntent);
         }

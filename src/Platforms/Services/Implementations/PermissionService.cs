@@ -46,7 +46,7 @@ public class PermissionService : IPermissionService
         // Checked against the application context rather than the activity itself.
         var listPermission = ContextCompat.CheckSelfPermission(activity.ApplicationContext!, permission);
 
-        return listPermission == Android.Content.PM.Permission.Granted;
+        return listPermission == global::Android.Content.PM.Permission.Granted;
     }
     /// <summary>
     /// An empty list returns true.
@@ -56,7 +56,7 @@ public class PermissionService : IPermissionService
         foreach (string permission in permissions)
         {
             var permiso = ContextCompat.CheckSelfPermission(activity.ApplicationContext!, permission);
-            if (permiso != Android.Content.PM.Permission.Granted)
+            if (permiso != global::Android.Content.PM.Permission.Granted)
             {
                 // Stops at the first denied permission.
                 return false;

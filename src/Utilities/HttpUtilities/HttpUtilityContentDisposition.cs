@@ -1,0 +1,7 @@
+namespace Gartetro.Native.Utilities.HttpUtilities;
+
+public class HttpUtilityContentDisposition
+{
+    public string? FileName { get; set; }
+    public string? DispositionType { get; set; }
+}
