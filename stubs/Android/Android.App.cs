@@ -23,17 +23,9 @@ public class Application : ContextWrapper
 /// <summary>A screen of the app; the system drives its lifecycle and delivers results and permission answers to it.</summary>
 public class Activity : ContextWrapper
 {
-    ScreenOrientation _requestedOrientation = ScreenOrientation.Unspecified;
-
     public Intent Intent { get; set; }
     public Android.Views.Window Window { get; } = new();
     public bool IsFinishing { get; private set; }
-
-    public ScreenOrientation RequestedOrientation
-    {
-        get => _requestedOrientation;
-        set { _requestedOrientation = value; DeviceState.Log($"orientation requested: {value}"); }
-    }
 
     protected virtual void OnCreate(Bundle savedInstanceState) { }
     protected virtual void OnStart() { }
@@ -57,7 +49,6 @@ public class Activity : ContextWrapper
     }
 
     public virtual void StartActivityForResult(Intent intent, int requestCode) => AndroidSystem.StartActivity(this, intent, requestCode);
-    public void RunOnUiThread(Action action) => AndroidSystem.MainLooper.Post(action);
 
     internal void PerformCreate(Bundle state) => OnCreate(state);
     internal void PerformStart() => OnStart();

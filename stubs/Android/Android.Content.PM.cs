@@ -7,8 +7,6 @@ public enum Permission { Granted = 0, Denied = -1 }
 
 public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
-public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5, FullSensor = 10 }
-
 public class ActivityInfo : Java.Lang.Object
 {
     public string PackageName { get; init; }

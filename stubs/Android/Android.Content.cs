@@ -14,9 +14,6 @@ public abstract class Context : Java.Lang.Object
     public const string DownloadService = "download";
     public const string NotificationService = "notification";
     public const string BiometricService = "biometric";
-    public const string ActivityService = "activity";
-    public const string TelephonyService = "phone";
-    public const string RoleService = "role";
 
     public virtual string PackageName => DeviceState.PackageName;
     public virtual Context ApplicationContext => Android.App.Application.Context;
@@ -47,7 +44,6 @@ public enum ActivityFlags
 {
     GrantReadUriPermission = 0x1,
     GrantWriteUriPermission = 0x2,
-    NoHistory = 0x40000000,
     SingleTop = 0x20000000,
     NewTask = 0x10000000,
     ClearTop = 0x4000000,
@@ -111,7 +107,6 @@ public class Intent : Java.Lang.Object, IParcelable
     public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
     public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
     public Intent AddCategory(string category) { if (!_categories.Contains(category)) _categories.Add(category); return this; }
-    public bool HasCategory(string category) => _categories.Contains(category);
 
     Intent Put(string name, object value) { (Extras ??= new Bundle()).Put(name, value); return this; }
     public Intent PutExtra(string name, string value) => Put(name, value);
@@ -123,9 +118,6 @@ public class Intent : Java.Lang.Object, IParcelable
     public Intent PutExtra(string name, IParcelable[] value) => Put(name, value);
     public Intent PutExtras(Bundle extras) { foreach (var key in extras.KeySet()) Put(key, extras.GetValue(key)); return this; }
     public string GetStringExtra(string name) => Extras?.GetString(name);
-    public int GetIntExtra(string name, int defaultValue) => Extras?.GetValue(name) is int i ? i : defaultValue;
-    public long GetLongExtra(string name, long defaultValue) => Extras?.GetValue(name) is long l ? l : defaultValue;
-    public bool GetBooleanExtra(string name, bool defaultValue) => Extras?.GetValue(name) is bool b ? b : defaultValue;
     public T GetParcelableExtra<T>(string name) where T : class => Extras?.GetValue(name) as T;
 
     /// <summary>The component the system would start for this intent on the device, or null.</summary>
@@ -176,8 +168,7 @@ public sealed class ClipData : Java.Lang.Object
 {
     readonly List<Item> _items = [];
 
-    public ClipData(string label, string[] mimeTypes, Item item) { Label = label; _items.Add(item); }
-    public string Label { get; }
+    public ClipData(string label, string[] mimeTypes, Item item) => _items.Add(item);
     public int ItemCount => _items.Count;
     public Item GetItemAt(int index) => _items[index];
     public void AddItem(Item item) => _items.Add(item);
@@ -210,27 +201,15 @@ public sealed class BroadcastReceiverAttribute : Attribute
 {
     public bool Enabled { get; set; }
     public bool Exported { get; set; }
-    public string Name { get; set; }
-    public string Label { get; set; }
 }
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 public sealed class IntentFilterAttribute(string[] actions) : Attribute
 {
     public string[] Actions { get; } = actions;
-    public string[] Categories { get; set; }
-    public string DataScheme { get; set; }
-    public string DataHost { get; set; }
-    public string DataPathPrefix { get; set; }
-    public bool AutoVerify { get; set; }
-    public int Priority { get; set; }
 }
 
-public interface IDialogInterface
-{
-    void Dismiss();
-    void Cancel();
-}
+public interface IDialogInterface { }
 
 public interface IDialogInterfaceOnClickListener
 {

@@ -23,10 +23,7 @@ namespace Android
         {
             public const string Camera = "android.permission.CAMERA";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
         }
     }
 }

@@ -5,27 +5,12 @@ namespace Android.Net
     public sealed class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         readonly string _text;
-        readonly System.Uri _parsed;
 
-        Uri(string text)
-        {
-            _text = text;
-            System.Uri.TryCreate(text, UriKind.Absolute, out _parsed);
-        }
+        Uri(string text) => _text = text;
 
         public static Uri Parse(string uriString) => uriString == null ? throw new ArgumentNullException(nameof(uriString)) : new Uri(uriString);
-        public static Uri FromFile(Java.IO.File file) => new("file://" + file.AbsolutePath);
 
-        public string Scheme => _parsed?.Scheme ?? (_text.IndexOf(':') is > 0 and var i ? _text[..i] : null);
-        public string Host => _parsed?.Host is { Length: > 0 } host ? host : null;
-        public string Path => _parsed?.AbsolutePath;
-        public string Query => _parsed?.Query is { Length: > 1 } q ? q[1..] : null;
-        public string Fragment => _parsed?.Fragment is { Length: > 1 } f ? f[1..] : null;
-        public string LastPathSegment => _parsed?.Segments.LastOrDefault()?.TrimEnd('/') is { Length: > 0 } s ? System.Uri.UnescapeDataString(s) : null;
-        public string SchemeSpecificPart => Scheme == null ? _text : _text[(Scheme.Length + 1)..];
-        public string GetQueryParameter(string key) =>
-            Query?.Split('&').Select(p => p.Split('=', 2)).Where(p => System.Uri.UnescapeDataString(p[0]) == key)
-                .Select(p => p.Length > 1 ? System.Uri.UnescapeDataString(p[1].Replace('+', ' ')) : "").FirstOrDefault();
+        public string Scheme => _text.IndexOf(':') is > 0 and var i ? _text[..i].ToLowerInvariant() : null;
 
         public override string ToString() => _text;
         public override bool Equals(object obj) => obj is Uri other && other._text == _text;
@@ -43,7 +28,6 @@ namespace Android.Net.Http
         public SslErrorType PrimaryError { get; } = primaryError;
         public SslCertificate Certificate { get; } = certificate;
         public string Url { get; } = url;
-        public bool HasError(SslErrorType error) => error == PrimaryError;
         public override string ToString() => $"primary error: {(int)PrimaryError} certificate: {Certificate} on URL: {Url}";
     }
 
@@ -65,7 +49,6 @@ namespace Android.Net.Http
 
         public sealed class DName(string name) : Java.Lang.Object
         {
-            public string CName => name.Split(',').Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("CN="))?[3..] ?? "";
             public override string ToString() => name;
         }
     }

@@ -14,16 +14,10 @@ public class BaseBundle : Java.Lang.Object
     internal object GetValue(string key) => _values.GetValueOrDefault(key);
     public bool ContainsKey(string key) => _values.ContainsKey(key);
     public ICollection<string> KeySet() => _values.Keys;
-    public void Remove(string key) => _values.Remove(key);
-    public int Size() => _values.Count;
     public void PutString(string key, string value) => _values[key] = value;
     public string GetString(string key) => _values.GetValueOrDefault(key) as string;
     public void PutInt(string key, int value) => _values[key] = value;
     public int GetInt(string key, int defaultValue = 0) => _values.GetValueOrDefault(key) is int i ? i : defaultValue;
-    public void PutLong(string key, long value) => _values[key] = value;
-    public long GetLong(string key, long defaultValue = 0) => _values.GetValueOrDefault(key) is long l ? l : defaultValue;
-    public void PutBoolean(string key, bool value) => _values[key] = value;
-    public bool GetBoolean(string key, bool defaultValue = false) => _values.GetValueOrDefault(key) is bool b ? b : defaultValue;
 
     public override string ToString() => "{" + string.Join(", ", _values.Select(kv => kv.Key + "=" + Text(kv.Value))) + "}";
 
@@ -51,29 +45,20 @@ public sealed class Bundle : BaseBundle, IParcelable
         var v => new Java.Lang.String(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture)),
     };
 
-    public void PutParcelable(string key, IParcelable value) => _values[key] = value;
-    public void PutParcelableArray(string key, IParcelable[] value) => _values[key] = value;
     public IParcelable[] GetParcelableArray(string key) => _values.GetValueOrDefault(key) as IParcelable[];
 
     public Java.Lang.Object[] GetParcelableArray(string key, Java.Lang.Class clazz) =>
         GetParcelableArray(key)?.Where(clazz.Type.IsInstanceOfType).Cast<Java.Lang.Object>().ToArray();
-
-    public void PutStringArray(string key, string[] value) => _values[key] = value;
-    public string[] GetStringArray(string key) => _values.GetValueOrDefault(key) as string[];
 }
 
 /// <summary>The device's shared storage folders (inside the device's folder).</summary>
 public static class Environment
 {
     public static string DirectoryDownloads => "Download";
-    public static string DirectoryPictures => "Pictures";
-    public static string DirectoryDocuments => "Documents";
-
-    public static Java.IO.File ExternalStorageDirectory => new(Path.Combine(DeviceState.Folder, "storage"));
 
     public static Java.IO.File GetExternalStoragePublicDirectory(string type)
     {
-        var folder = new Java.IO.File(Path.Combine(ExternalStorageDirectory.AbsolutePath, type));
+        var folder = new Java.IO.File(Path.Combine(DeviceState.Folder, "storage", type));
         folder.Mkdirs();
         return folder;
     }

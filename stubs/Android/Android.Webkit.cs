@@ -147,8 +147,6 @@ public class CookieManager : Java.Lang.Object
     public void SetAcceptCookie(bool accept) => AcceptCookie = accept;
     public void SetAcceptThirdPartyCookies(WebView webview, bool accept) { }
     public string? GetCookie(string url) => Container.GetCookieHeader(new System.Uri(url)) is { Length: > 0 } header ? header : null;
-    public void SetCookie(string url, string value) => Container.SetCookies(new System.Uri(url), value);
-    public void Flush() { }
 }
 
 public static class URLUtil
@@ -218,9 +216,7 @@ public class WebView : Android.Views.View
     public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
     public void SetDownloadListener(IDownloadListener listener) => DownloadListener = listener;
     public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) => _interfaces[interfaceName] = obj;
-    public void RemoveJavascriptInterface(string interfaceName) => _interfaces.Remove(interfaceName);
     public void ClearCache(bool includeDiskFiles) => DeviceState.Log("web view: cache cleared");
-    public void ClearHistory() { _history.RemoveRange(0, Math.Max(0, _index)); _index = Math.Min(_index, 0); }
 
     public void LoadUrl(string url)
     {
@@ -389,7 +385,8 @@ public class WebView : Android.Views.View
             try
             {
                 var result = method.Invoke(target, values);
-                DeviceState.Log(method.ReturnType == typeof(void) ? $"bridge: {methodName} returned" : $"bridge: {methodName} returned {result ?? "null"}");
+                DeviceState.Log(method.ReturnType == typeof(void) ? $"bridge: {methodName} returned"
+                    : $"bridge: {methodName} returned {(result is bool b ? (b ? "true" : "false") : result ?? "null")}");
             }
             catch (TargetInvocationException e) { DeviceState.Log($"bridge: {methodName} threw {e.InnerException?.GetType().FullName}: {e.InnerException?.Message}"); }
             finally { bridgeThread.EndOperation(); }

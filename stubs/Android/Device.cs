@@ -18,7 +18,7 @@ public sealed class Device
     const string MessagingEvent = "com.google.firebase.MESSAGING_EVENT";
     const string InstanceIdEvent = "com.google.firebase.INSTANCE_ID_EVENT";
     static readonly TimeSpan _settle = TimeSpan.FromMilliseconds(150), _maxWait = TimeSpan.FromSeconds(20);
-    readonly Looper _bridgeThread = new("JavaBridge");
+    static readonly Looper _bridgeThread = new("JavaBridge", false);
 
     public Device(Assembly appAssembly, string? folder = null, string? packageFilesFolder = null)
     {
@@ -49,12 +49,13 @@ public sealed class Device
         WaitIdle();
     }
 
-    void WaitIdle()
+    static void WaitIdle()
     {
+        var deadline = Environment.TickCount64 + (long)_maxWait.TotalMilliseconds;
         for (var i = 0; i < 2; i++)
         {
-            _bridgeThread.WaitIdle(_settle, _maxWait);
-            Main?.WaitIdle(_settle, _maxWait);
+            _bridgeThread.WaitIdle(_settle, deadline);
+            Main?.WaitIdle(_settle, deadline);
         }
     }
 
@@ -99,7 +100,11 @@ public sealed class Device
                 (DeviceState.ScreenWidth, DeviceState.ScreenHeight) = (double.Parse(args[0]), double.Parse(args[1]));
                 OnMain(Layout);
                 break;
-            case "screen": OnMain(() => DeviceState.Log(Screen.Describe())); break;
+            case "screen":
+                if (RunningActivity == null || !DeviceState.IsForeground) DeviceState.Log("screen: home screen (the app is not shown)");
+                else OnMain(() => DeviceState.Log(Screen.Describe()));
+                break;
+            case "press": RequireActivity(); OnMain(() => Screen.Press(rest)); break;
             case "wait": Thread.Sleep(int.Parse(args[0])); break;
             case "geolocation": var asking = RequirePage(); OnMain(() => asking.AskGeolocation(args.FirstOrDefault() ?? asking.Url ?? "")); break;
             case "location":
@@ -144,6 +149,7 @@ public sealed class Device
             var activity = (Activity)Activator.CreateInstance(type)!;
             activity.Intent = intent;
             AndroidSystem.Activity = activity;
+            (DeviceState.StatusBarColor, DeviceState.LightStatusBarIcons, DeviceState.KeyboardInset) = (null, null, 0);
             DeviceState.Log($"activity created: {type.FullName} {intent}");
             activity.PerformCreate(null!);
             activity.PerformStart();
@@ -276,9 +282,24 @@ internal static class Screen
         return "screen: " + string.Join(" | ", parts);
     }
 
-    static IEnumerable<string> Visible(Controls.Element element)
+    /// <summary>The user presses the visible button with that text on the page in front.</summary>
+    public static void Press(string text)
+    {
+        var front = AndroidSystem.Window is Controls.Window { Page: { } page } window ? window.Navigation.ModalStack.LastOrDefault() ?? page : null;
+        var button = front == null ? null : Shown(front).OfType<Controls.Button>().FirstOrDefault(b => b.Text == text);
+        if (button == null) DeviceState.Log($"no button \"{text}\" is shown");
+        else button.SendClicked();
+    }
+
+    static IEnumerable<Controls.Element> Shown(Controls.Element element) =>
+        element is Controls.VisualElement { IsVisible: false } ? [] :
+        ((IVisualTreeElement)element).GetVisualChildren().OfType<Controls.Element>().SelectMany(Shown).Prepend(element);
+
+    /// <summary>The visible views under the element; those moved from their place (translation, with their parents') say by how much.</summary>
+    static IEnumerable<string> Visible(Controls.Element element, double moveX = 0, double moveY = 0)
     {
         if (element is Controls.VisualElement { IsVisible: false }) yield break;
+        if (element is Controls.VisualElement visual) (moveX, moveY) = (moveX + visual.TranslationX, moveY + visual.TranslationY);
         var shown = element switch
         {
             Controls.Image image => $"image {(image.Source as Controls.FileImageSource)?.File ?? image.Source?.ToString()}",
@@ -290,8 +311,8 @@ internal static class Screen
             Controls.View view => view.GetType().Name,
             _ => null,
         };
-        if (shown != null) yield return shown;
+        if (shown != null) yield return moveX == 0 && moveY == 0 ? shown : $"{shown} moved {moveX},{moveY}";
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Controls.Element>())
-            foreach (var line in Visible(child)) yield return line;
+            foreach (var line in Visible(child, moveX, moveY)) yield return line;
     }
 }

@@ -65,7 +65,12 @@ public static class DeviceState
         }
     }
 
-    internal static void StartNewProcess() => NewProcess?.Invoke();
+    /// <summary>A new process of the app: what the old one listened to is gone.</summary>
+    internal static void StartNewProcess()
+    {
+        CameraSees = null;
+        NewProcess?.Invoke();
+    }
 
     /// <summary>Back to a phone fresh out of the box, keeping the log's listeners (a new Device does this).</summary>
     internal static void ResetDevice()
@@ -82,5 +87,6 @@ public static class DeviceState
         ScreenHeight = 915;
         SystemBars = (0, 24, 0, 48);
         KeyboardInset = 0;
+        RequestTimeout = TimeSpan.FromSeconds(10);
     }
 }

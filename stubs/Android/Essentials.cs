@@ -68,7 +68,7 @@ internal sealed class DevicePreferences : IPreferences
     static readonly object _lock = new();
 
     static JsonStore Store(string? sharedName) =>
-        new(Path.Combine(DeviceState.Folder, "shared_prefs", (string.IsNullOrWhiteSpace(sharedName) ? DeviceState.PackageName + "_preferences" : sharedName) + ".json"));
+        new(Path.Combine(DeviceState.Folder, "shared_prefs", (string.IsNullOrWhiteSpace(sharedName) ? DeviceState.PackageName + ".microsoft.maui.essentials.preferences" : sharedName) + ".json"));
 
     public bool ContainsKey(string key, string? sharedName = null) { lock (_lock) return Store(sharedName).Read().ContainsKey(key); }
 

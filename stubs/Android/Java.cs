@@ -2,11 +2,8 @@
 namespace Java.Lang
 {
     /// <summary>The root of the Java types; an array of them passes as one object (a Java array) as on Android.</summary>
-    public class Object : IDisposable
+    public class Object
     {
-        public Object() { }
-        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
-        public void Dispose() { }
         public static implicit operator Object(Object[] items) => items == null ? null : new JavaArray(items);
     }
 

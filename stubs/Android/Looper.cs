@@ -14,18 +14,24 @@ internal sealed class Looper : IDisposable
     int _pendingOperations;
     long _lastBusy = Environment.TickCount64;
 
-    public Looper(string name)
+    readonly bool _synchronizationContext;
+
+    /// <summary>The main thread awaits back onto itself (a synchronization context); other looper threads do not.</summary>
+    public Looper(string name, bool synchronizationContext)
     {
+        _synchronizationContext = synchronizationContext;
         _thread = new Thread(Loop) { Name = name, IsBackground = true };
         _thread.Start();
     }
 
     public bool IsCurrentThread => Thread.CurrentThread == _thread;
 
+    /// <summary>Queues the action; once the thread has ended (its process is gone) the action is dropped.</summary>
     public void Post(Action action)
     {
         Touch();
-        _queue.TryAdd(action);
+        try { _queue.TryAdd(action); }
+        catch (InvalidOperationException) { }
     }
 
     public void PostDelayed(TimeSpan delay, Action action) => Task.Delay(delay).ContinueWith(_ => Post(action));
@@ -38,7 +44,7 @@ internal sealed class Looper : IDisposable
 
     void Loop()
     {
-        SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
+        if (_synchronizationContext) SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
         foreach (var action in _queue.GetConsumingEnumerable())
         {
             Interlocked.Exchange(ref _running, 1);
@@ -57,11 +63,10 @@ internal sealed class Looper : IDisposable
         done.Wait();
     }
 
-    /// <summary>Returns when nothing has run or been pending for the settle time (or at the latest after max).</summary>
-    public void WaitIdle(TimeSpan settle, TimeSpan max)
+    /// <summary>Returns when nothing has run or been pending for the settle time (or at the latest at the deadline, in Environment.TickCount64 ms).</summary>
+    public void WaitIdle(TimeSpan settle, long deadline)
     {
-        var end = Environment.TickCount64 + (long)max.TotalMilliseconds;
-        while (Environment.TickCount64 < end)
+        while (Environment.TickCount64 < deadline && !_queue.IsAddingCompleted)
         {
             var busy = _queue.Count > 0 || Volatile.Read(ref _running) == 1 || Volatile.Read(ref _pendingOperations) > 0;
             if (busy) Touch();

@@ -11,7 +11,7 @@ namespace Gartetro.Native.Tests;
 /// </summary>
 public sealed class PageServer
 {
-    public record Response(int Status, string Body, string ContentType = "text/html", string? ContentDisposition = null);
+    public record Response(int Status, string Body, string ContentType = "text/html", string Headers = "");
     public record Request(string Method, string Url, string Headers, string Body);
 
     private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
@@ -35,19 +35,19 @@ public sealed class PageServer
         while (true)
         {
             var client = await _listener.AcceptTcpClientAsync();
-            _ = Task.Run(() => ServeAsync(client));
+            _ = Task.Run(() => Serve(client));
         }
     }
 
-    private async Task ServeAsync(TcpClient client)
+    private void Serve(TcpClient client)
     {
         using var _ = client;
         var stream = client.GetStream();
         var reader = new StreamReader(stream, Encoding.ASCII);
-        var requestLine = (await reader.ReadLineAsync() ?? "").Split(' ');
+        var requestLine = (reader.ReadLine() ?? "").Split(' ');
         var headers = new StringBuilder();
         var length = 0;
-        for (var line = await reader.ReadLineAsync(); !string.IsNullOrEmpty(line); line = await reader.ReadLineAsync())
+        for (var line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
         {
             headers.AppendLine(line);
             if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
@@ -57,16 +57,16 @@ public sealed class PageServer
         }
 
         var body = new char[length];
-        await reader.ReadBlockAsync(body, 0, length);
+        reader.ReadBlock(body, 0, length);
         var url = requestLine.Length > 1 ? requestLine[1] : "";
         Requests.Enqueue(new Request(requestLine[0], url, headers.ToString(), new string(body)));
 
         var response = Pages.TryGetValue(url, out var page) ? page : new Response(404, "not found");
         var content = Encoding.UTF8.GetBytes(response.Body);
-        var head = $"HTTP/1.1 {response.Status} {(HttpStatusCode)response.Status}\r\nContent-Type: {response.ContentType}\r\nContent-Length: {content.Length}\r\n"
-            + (response.ContentDisposition == null ? "" : $"Content-Disposition: {response.ContentDisposition}\r\n")
+        var head = $"HTTP/1.1 {response.Status} {new HttpResponseMessage((HttpStatusCode)response.Status).ReasonPhrase}\r\nContent-Type: {response.ContentType}\r\nContent-Length: {content.Length}\r\n"
+            + response.Headers
             + "Connection: close\r\n\r\n";
-        await stream.WriteAsync(Encoding.ASCII.GetBytes(head));
-        await stream.WriteAsync(content);
+        stream.Write(Encoding.ASCII.GetBytes(head));
+        stream.Write(content);
     }
 }

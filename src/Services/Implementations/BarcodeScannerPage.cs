@@ -40,6 +40,11 @@ public class BarcodeScannerPage : ContentPage
         });
     }
 
+    /// <summary>
+    /// Back goes to the main page, whose web view closes what is shown over it.
+    /// </summary>
+    protected override bool OnBackButtonPressed() => Application.Current!.Windows[0].Page!.SendBackButtonPressed();
+
     private void OnBarcodesDetected(object? sender, BarcodeDetectionEventArgs e)
     {
         _barcodeReaderView.IsDetecting = false;
