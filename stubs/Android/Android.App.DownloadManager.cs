@@ -28,6 +28,9 @@ public class DownloadManager : Java.Lang.Object
             File.Create(path).Dispose(); // reserves the name, as the download service does
         }
         DeviceState.Log($"download {id}: {url} -> {path} title=\"{request.Title}\" headers=[{string.Join(", ", headers.Select(h => h.Key + ": " + h.Value))}] visibility={request.Visibility}");
+        // The device is not idle while a download runs.
+        var looper = AndroidSystem.MainLooper;
+        looper?.BeginOperation();
         Task.Run(async () =>
         {
             try
@@ -44,6 +47,7 @@ public class DownloadManager : Java.Lang.Object
                 File.Delete(path);
                 DeviceState.Log($"download {id} failed: {e.Message}");
             }
+            finally { looper?.EndOperation(); }
         });
         return id;
     }
@@ -62,13 +66,12 @@ public class DownloadManager : Java.Lang.Object
         internal string Title { get; private set; }
         internal List<KeyValuePair<string, string>> Headers { get; } = [];
         internal DownloadVisibility Visibility { get; private set; } = DownloadVisibility.Visible;
-        internal bool ScannedByMediaScanner { get; private set; }
         internal string DirType { get; private set; } = Android.OS.Environment.DirectoryDownloads;
         internal string SubPath { get; private set; }
 
         public Request SetTitle(string title) { Title = title; return this; }
         public Request AddRequestHeader(string header, string value) { Headers.Add(new(header, value)); return this; }
-        public void AllowScanningByMediaScanner() => ScannedByMediaScanner = true;
+        public void AllowScanningByMediaScanner() { }
         public Request SetNotificationVisibility(DownloadVisibility visibility) { Visibility = visibility; return this; }
         public Request SetDestinationInExternalPublicDir(string dirType, string subPath) { DirType = dirType; SubPath = subPath; return this; }
     }

@@ -6,12 +6,11 @@ using StandIn;
 
 namespace Android.App;
 
-public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+public enum Result { Canceled = 0, Ok = -1 }
 
 /// <summary>The app's process-wide context; the system creates it before any activity or service.</summary>
 public class Application : ContextWrapper
 {
-    public Application() { }
     public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
 
     /// <summary>The running app's application context.</summary>
@@ -65,18 +64,15 @@ public class Activity : ContextWrapper
 public class Service : ContextWrapper
 {
     public virtual void OnCreate() { }
-    public virtual void OnDestroy() { }
 }
 
 [Flags]
 public enum PendingIntentFlags
 {
-    Mutable = 0x2000000,
     Immutable = 0x4000000,
     UpdateCurrent = 0x8000000,
     CancelCurrent = 0x10000000,
     NoCreate = 0x20000000,
-    OneShot = 0x40000000,
 }
 
 /// <summary>An intent the app hands to the system (or another app) to send later on its behalf.</summary>
@@ -137,10 +133,7 @@ public sealed class PendingIntent : Java.Lang.Object, IParcelable
 }
 
 [AttributeUsage(AttributeTargets.Class)]
-public sealed class ApplicationAttribute : Attribute
-{
-    public string Label { get; set; }
-}
+public sealed class ApplicationAttribute : Attribute;
 
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class ActivityAttribute : Attribute
@@ -154,5 +147,4 @@ public sealed class ServiceAttribute : Attribute
 {
     public bool DirectBootAware { get; set; }
     public bool Exported { get; set; }
-    public bool Enabled { get; set; }
 }

@@ -1,15 +1,12 @@
 // Stand-in for Android.Content.ContentResolver and AsyncQueryHandler, and the Android.Database namespace (Android platform): access to content providers (no member is used yet).
 namespace Android.Content
 {
-    public class ContentResolver(Context context) : Java.Lang.Object
-    {
-        internal Context Context { get; } = context;
-    }
+    public class ContentResolver : Java.Lang.Object;
 
     /// <summary>Runs content provider queries on a worker thread and reports them back.</summary>
-    public abstract class AsyncQueryHandler(ContentResolver cr) : Java.Lang.Object
+    public abstract class AsyncQueryHandler : Java.Lang.Object
     {
-        internal ContentResolver ContentResolver { get; } = cr;
+        public AsyncQueryHandler(ContentResolver cr) { }
     }
 }
 

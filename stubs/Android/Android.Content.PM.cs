@@ -5,7 +5,7 @@ namespace Android.Content.PM;
 
 public enum Permission { Granted = 0, Denied = -1 }
 
-public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+public enum LaunchMode { SingleTop = 1 }
 
 public class ActivityInfo : Java.Lang.Object
 {

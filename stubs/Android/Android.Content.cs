@@ -21,8 +21,6 @@ public abstract class Context : Java.Lang.Object
     public virtual Java.Lang.Object GetSystemService(string name) => AndroidSystem.GetSystemService(name);
     public virtual void StartActivity(Intent intent) => AndroidSystem.StartActivity(this, intent, null);
     public virtual void SendBroadcast(Intent intent) => AndroidSystem.SendBroadcast(this, intent);
-    public virtual Java.IO.File FilesDir => Folder("files");
-    public virtual Java.IO.File CacheDir => Folder("cache");
     public virtual Java.IO.File GetExternalFilesDir(string type) => Folder(Path.Combine("external", "files", type ?? ""));
 
     static Java.IO.File Folder(string name)
@@ -36,7 +34,6 @@ public abstract class Context : Java.Lang.Object
 public class ContextWrapper : Context
 {
     public ContextWrapper() { }
-    public ContextWrapper(Context context) { }
 }
 
 [Flags]
@@ -82,7 +79,7 @@ public class Intent : Java.Lang.Object, IParcelable
     public Intent(Intent other)
     {
         Action = other.Action; Data = other.Data; Type = other.Type; Package = other.Package; Component = other.Component;
-        Flags = other.Flags; ClipData = other.ClipData; Selector = other.Selector; _categories.AddRange(other._categories);
+        Flags = other.Flags; ClipData = other.ClipData; _categories.AddRange(other._categories);
         if (other.Extras != null) Extras = new Bundle(other.Extras);
     }
 
@@ -94,7 +91,6 @@ public class Intent : Java.Lang.Object, IParcelable
     public ComponentName Component { get; set; }
     public ActivityFlags Flags { get; set; }
     public ClipData ClipData { get; set; }
-    public Intent Selector { get; private set; }
     public ICollection<string> Categories => _categories;
     public Bundle Extras { get; private set; }
 
@@ -103,7 +99,7 @@ public class Intent : Java.Lang.Object, IParcelable
     public Intent SetType(string type) { Type = type; return this; }
     public Intent SetPackage(string package) { Package = package; return this; }
     public Intent SetComponent(ComponentName component) { Component = component; return this; }
-    public void SetSelector(Intent selector) => Selector = selector;
+    public void SetSelector(Intent selector) { }
     public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
     public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
     public Intent AddCategory(string category) { if (!_categories.Contains(category)) _categories.Add(category); return this; }

@@ -3,7 +3,7 @@ using StandIn;
 
 namespace Android.Hardware.Biometrics
 {
-    public enum BiometricCode { Success = 0, ErrorHwUnavailable = 1, ErrorNoHardware = 12 }
+    public enum BiometricCode { ErrorHwUnavailable = 1, ErrorNoHardware = 12 }
 
     public enum BiometricErrorCode { UserCanceled = 10 }
 

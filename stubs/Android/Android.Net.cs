@@ -20,7 +20,7 @@ namespace Android.Net
 
 namespace Android.Net.Http
 {
-    public enum SslErrorType { Notyetvalid = 0, Expired = 1, Idmismatch = 2, Untrusted = 3, DateInvalid = 4, Invalid = 5 }
+    public enum SslErrorType { Notyetvalid = 0, Expired = 1, Idmismatch = 2, Untrusted = 3, Invalid = 5 }
 
     /// <summary>A TLS failure of a page load: the most severe error, the url and the server's certificate.</summary>
     public sealed class SslError(SslErrorType primaryError, SslCertificate certificate, string url) : Java.Lang.Object

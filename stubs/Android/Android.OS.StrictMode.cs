@@ -3,22 +3,16 @@ namespace Android.OS;
 
 public static class StrictMode
 {
-    [ThreadStatic] static ThreadPolicy _threadPolicy;
-
-    public static void SetThreadPolicy(ThreadPolicy policy) => _threadPolicy = policy;
-    internal static ThreadPolicy CurrentThreadPolicy => _threadPolicy;
+    public static void SetThreadPolicy(ThreadPolicy policy) { }
 
     public sealed class ThreadPolicy : Java.Lang.Object
     {
-        ThreadPolicy(bool permitNetwork) => PermitsNetwork = permitNetwork;
-        internal bool PermitsNetwork { get; }
+        ThreadPolicy() { }
 
         public sealed class Builder : Java.Lang.Object
         {
-            bool _permitNetwork;
-
-            public Builder PermitNetwork() { _permitNetwork = true; return this; }
-            public ThreadPolicy Build() => new(_permitNetwork);
+            public Builder PermitNetwork() => this;
+            public ThreadPolicy Build() => new();
         }
     }
 }

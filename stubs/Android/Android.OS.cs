@@ -16,8 +16,6 @@ public class BaseBundle : Java.Lang.Object
     public ICollection<string> KeySet() => _values.Keys;
     public void PutString(string key, string value) => _values[key] = value;
     public string GetString(string key) => _values.GetValueOrDefault(key) as string;
-    public void PutInt(string key, int value) => _values[key] = value;
-    public int GetInt(string key, int defaultValue = 0) => _values.GetValueOrDefault(key) is int i ? i : defaultValue;
 
     public override string ToString() => "{" + string.Join(", ", _values.Select(kv => kv.Key + "=" + Text(kv.Value))) + "}";
 

@@ -3,7 +3,7 @@ using StandIn;
 
 namespace Android.Views
 {
-    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
+    public enum LayerType { Hardware = 2 }
 
     public class View : Java.Lang.Object
     {
@@ -13,8 +13,7 @@ namespace Android.Views
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
         public bool SaveEnabled { get; set; }
-        public LayerType LayerType { get; private set; }
-        public void SetLayerType(LayerType layerType, Android.Graphics.Paint paint) => LayerType = layerType;
+        public void SetLayerType(LayerType layerType, Android.Graphics.Paint paint) { }
     }
 
     public class ViewGroup : View
@@ -22,10 +21,7 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int WrapContent = -2;
-            public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public int Width { get; set; }
-            public int Height { get; set; }
+            public LayoutParams(int width, int height) { }
         }
     }
 
@@ -55,7 +51,6 @@ namespace Android.Graphics
     /// <summary>An ARGB colour.</summary>
     public readonly struct Color(int r, int g, int b, int a)
     {
-        public Color(int r, int g, int b) : this(r, g, b, 255) { }
         public byte R { get; } = (byte)r;
         public byte G { get; } = (byte)g;
         public byte B { get; } = (byte)b;

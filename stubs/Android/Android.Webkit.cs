@@ -10,15 +10,15 @@ using StandIn;
 
 namespace Android.Webkit;
 
-public enum MixedContentHandling { AlwaysAllow = 0, NeverAllow = 1, CompatibilityMode = 2 }
+public enum MixedContentHandling { AlwaysAllow = 0 }
 
 public enum ClientError
 {
-    Unknown = -1, HostLookup = -2, UnsupportedAuthScheme = -3, Authentication = -4, ProxyAuthentication = -5, Connect = -6, Io = -7,
-    Timeout = -8, RedirectLoop = -9, UnsupportedScheme = -10, FailedSslHandshake = -11, BadUrl = -12, File = -13, FileNotFound = -14, TooManyRequests = -15,
+    Unknown = -1, HostLookup = -2, Connect = -6,
+    Timeout = -8, RedirectLoop = -9, UnsupportedScheme = -10, FailedSslHandshake = -11, BadUrl = -12,
 }
 
-public enum ChromeFileChooserMode { Open = 0, OpenMultiple = 1, Save = 3 }
+public enum ChromeFileChooserMode { Open = 0, OpenMultiple = 1 }
 
 public class WebSettings : Java.Lang.Object
 {
@@ -32,9 +32,8 @@ public class WebSettings : Java.Lang.Object
     public bool DomStorageEnabled { get; set; }
     public bool DatabaseEnabled { get; set; }
     public MixedContentHandling MixedContentMode { get; set; }
-    public bool SupportMultipleWindows { get; private set; }
     public bool GeolocationEnabled { get; private set; } = true;
-    public void SetSupportMultipleWindows(bool support) => SupportMultipleWindows = support;
+    public void SetSupportMultipleWindows(bool support) { }
     public void SetGeolocationEnabled(bool enabled) => GeolocationEnabled = enabled;
 }
 
@@ -42,20 +41,12 @@ public interface IWebResourceRequest
 {
     Android.Net.Uri Url { get; }
     bool HasGesture { get; }
-    bool IsForMainFrame { get; }
-    bool IsRedirect { get; }
-    string Method { get; }
-    IDictionary<string, string> RequestHeaders { get; }
 }
 
-internal sealed class WebResourceRequest(string url, bool hasGesture, bool isRedirect) : Java.Lang.Object, IWebResourceRequest
+internal sealed class WebResourceRequest(string url, bool hasGesture) : Java.Lang.Object, IWebResourceRequest
 {
     public Android.Net.Uri Url { get; } = Android.Net.Uri.Parse(url);
     public bool HasGesture { get; } = hasGesture;
-    public bool IsForMainFrame => true;
-    public bool IsRedirect { get; } = isRedirect;
-    public string Method => "GET";
-    public IDictionary<string, string> RequestHeaders { get; } = new Dictionary<string, string>();
 }
 
 public class WebResourceError : Java.Lang.Object
@@ -67,24 +58,16 @@ public class WebResourceError : Java.Lang.Object
 
 public class WebResourceResponse : Java.Lang.Object
 {
-    public WebResourceResponse(string mimeType, string encoding, int statusCode, string reasonPhrase, IDictionary<string, string> responseHeaders, Stream data)
-    {
-        MimeType = mimeType; Encoding = encoding; StatusCode = statusCode; ReasonPhrase = reasonPhrase; ResponseHeaders = responseHeaders; Data = data;
-    }
+    internal WebResourceResponse(int statusCode, string reasonPhrase) { StatusCode = statusCode; ReasonPhrase = reasonPhrase; }
 
-    public string MimeType { get; }
-    public string Encoding { get; }
     public int StatusCode { get; }
     public string ReasonPhrase { get; }
-    public IDictionary<string, string> ResponseHeaders { get; }
-    public Stream Data { get; }
 }
 
-/// <summary>The app's answer to a TLS error: go on anyway, or cancel the load.</summary>
+/// <summary>The app's answer to a TLS error: cancel the load.</summary>
 public class SslErrorHandler : Java.Lang.Object
 {
     internal bool? Proceeded { get; private set; }
-    public void Proceed() => Proceeded = true;
     public void Cancel() => Proceeded = false;
 }
 
@@ -229,14 +212,12 @@ public class WebView : Android.Views.View
         if (Url != null) Navigate(Url, push: false);
     }
     public bool CanGoBack() => _index > 0;
-    public bool CanGoForward() => _index < _history.Count - 1;
     public void GoBack()
     {
         if (!CanGoBack()) return;
         DeviceState.Log($"web view: back to {_history[_index - 1]}");
         Navigate(_history[--_index], push: false);
     }
-    public void GoForward() { if (CanGoForward()) Navigate(_history[++_index], push: false); }
 
     /// <summary>The script runs in the page (logged); without a page engine its result is null.</summary>
     public void EvaluateJavascript(string script, IValueCallback? resultCallback)
@@ -265,12 +246,12 @@ public class WebView : Android.Views.View
             var (response, error, sslError) = (default(HttpResponseMessage), default(WebResourceError), default(SslError));
             for (var redirects = 0; ; redirects++)
             {
-                (response, error, sslError) = await Fetch(url, proceedOnTlsError: false);
+                (response, error, sslError) = await Fetch(url);
                 if (id != _navigation) return;
                 if (response?.Headers.Location is not { } location || (int)response.StatusCode is < 300 or >= 400) break;
                 var next = new System.Uri(new System.Uri(url), location).AbsoluteUri;
                 if (redirects == 20) { (response, error) = (null, new WebResourceError(ClientError.RedirectLoop, "net::ERR_TOO_MANY_REDIRECTS")); break; }
-                if (WebViewClient.ShouldOverrideUrlLoading(this, new WebResourceRequest(next, false, true))) return;
+                if (WebViewClient.ShouldOverrideUrlLoading(this, new WebResourceRequest(next, false))) return;
                 url = next;
             }
 
@@ -281,7 +262,7 @@ public class WebView : Android.Views.View
                 _index = _history.Count - 1;
             }
             Url = url;
-            var request = new WebResourceRequest(url, false, false);
+            var request = new WebResourceRequest(url, false);
             WebViewClient.OnPageStarted(this, url, null!);
             if (sslError != null)
             {
@@ -289,23 +270,20 @@ public class WebView : Android.Views.View
                 var handler = new SslErrorHandler();
                 WebViewClient.OnReceivedSslError(this, handler, sslError);
                 if (handler.Proceeded == null) return;
-                if (handler.Proceeded == true) (response, error, _) = await Fetch(url, proceedOnTlsError: true);
                 if (id != _navigation) return;
             }
             DeviceState.Log(error != null ? $"web view: error {error.Description} ({(int)error.ErrorCode}) {url}"
                 : $"web view: loaded {url}{(response == null ? "" : $" ({(int)response.StatusCode} {response.ReasonPhrase})")}");
             if (error != null) WebViewClient.OnReceivedError(this, request, error);
             else if (response != null && (int)response.StatusCode >= 400)
-                WebViewClient.OnReceivedHttpError(this, request, new WebResourceResponse(response.Content.Headers.ContentType?.MediaType ?? "text/html",
-                    response.Content.Headers.ContentType?.CharSet ?? "utf-8", (int)response.StatusCode, response.ReasonPhrase ?? "",
-                    response.Headers.Concat(response.Content.Headers).ToDictionary(h => h.Key, h => string.Join(", ", h.Value)), Stream.Null));
+                WebViewClient.OnReceivedHttpError(this, request, new WebResourceResponse((int)response.StatusCode, response.ReasonPhrase ?? ""));
             if (id == _navigation) WebViewClient.OnPageFinished(this, url);
         }
         finally { looper.EndOperation(); }
     }
 
     /// <summary>One HTTP GET of the page, with the device's proxy, network state and the app's cookies; failures as Chromium names them.</summary>
-    async Task<(HttpResponseMessage? Response, WebResourceError? Error, SslError? SslError)> Fetch(string url, bool proceedOnTlsError)
+    async Task<(HttpResponseMessage? Response, WebResourceError? Error, SslError? SslError)> Fetch(string url)
     {
         if (!System.Uri.TryCreate(url, UriKind.Absolute, out var uri)) return (null, new WebResourceError(ClientError.BadUrl, "net::ERR_INVALID_URL"), null);
         if (uri.Scheme == "about") return (null, null, null);
@@ -316,7 +294,7 @@ public class WebView : Android.Views.View
         using var handler = new SocketsHttpHandler { AllowAutoRedirect = false, CookieContainer = CookieManager.Instance.Container, UseCookies = CookieManager.Instance.AcceptCookie };
         handler.SslOptions.RemoteCertificateValidationCallback = (_, certificate, chain, errors) =>
         {
-            if (errors == SslPolicyErrors.None || proceedOnTlsError) return true;
+            if (errors == SslPolicyErrors.None) return true;
             sslError = new SslError(PrimaryError(certificate as X509Certificate2, chain, errors), certificate is X509Certificate2 c ? new SslCertificate(c) : null!, url);
             return false;
         };
@@ -367,7 +345,7 @@ public class WebView : Android.Views.View
     internal void Tap(string url)
     {
         url = Canonical(url);
-        if (WebViewClient.ShouldOverrideUrlLoading(this, new WebResourceRequest(url, true, false))) DeviceState.Log($"web view: navigation to {url} taken over by the app");
+        if (WebViewClient.ShouldOverrideUrlLoading(this, new WebResourceRequest(url, true))) DeviceState.Log($"web view: navigation to {url} taken over by the app");
         else LoadUrl(url);
     }
 

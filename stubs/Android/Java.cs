@@ -22,12 +22,10 @@ namespace Java.Lang
         public override string ToString() => "class " + Name;
     }
 
-    public interface ICharSequence : IEnumerable<char> { }
+    public interface ICharSequence { }
 
-    public sealed class String(string value) : Object, ICharSequence
+    public sealed class String(string value) : Object
     {
-        public IEnumerator<char> GetEnumerator() => value.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         public override string ToString() => value;
     }
 
@@ -51,7 +49,7 @@ namespace Java.Lang
 
     public class IllegalStateException(string message) : RuntimeException(message);
 
-    public class SecurityException(string message) : RuntimeException(message);
+    public class SecurityException : RuntimeException;
 
     public class IllegalArgumentException(string message) : RuntimeException(message);
 }
@@ -83,14 +81,10 @@ namespace Java.IO
         readonly string _path;
 
         public File(string path) => _path = System.IO.Path.GetFullPath(path);
-        public File(File parent, string child) : this(System.IO.Path.Combine(parent.AbsolutePath, child)) { }
 
         public string AbsolutePath => _path;
-        public string Path => _path;
         public string Name => System.IO.Path.GetFileName(_path);
-        public bool Exists() => System.IO.File.Exists(_path) || Directory.Exists(_path);
         public long Length() => System.IO.File.Exists(_path) ? new FileInfo(_path).Length : 0;
-        public bool Delete() { if (!System.IO.File.Exists(_path)) return false; System.IO.File.Delete(_path); return true; }
         public bool Mkdirs() { if (Directory.Exists(_path)) return false; Directory.CreateDirectory(_path); return true; }
 
         public static File CreateTempFile(string prefix, string suffix, File directory)
@@ -131,5 +125,5 @@ namespace Java.IO
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 }

@@ -1,5 +1,4 @@
 // Stand-in for Javax.Crypto (Java runtime of Xamarin.Android): ciphers and secret-key generation (keys of the Android keystore provider go into its key store).
-using System.Security.Cryptography;
 using Android.Security.Keystore;
 
 namespace Javax.Crypto;
@@ -14,8 +13,6 @@ public sealed class Cipher : Java.Lang.Object
 
     /// <summary>The transformation, e.g. "AES/GCM/NoPadding".</summary>
     public string Algorithm { get; }
-    internal CipherMode Mode { get; private set; }
-    internal Java.Security.IKey Key { get; private set; }
 
     public static Cipher GetInstance(string transformation) => new(transformation);
 
@@ -24,8 +21,6 @@ public sealed class Cipher : Java.Lang.Object
         var algorithm = Algorithm.Split('/')[0];
         if (!string.Equals(key?.Algorithm, algorithm, StringComparison.OrdinalIgnoreCase))
             throw new Java.Lang.Exception($"Unsupported key algorithm {key?.Algorithm} for {Algorithm}");
-        Mode = mode;
-        Key = key;
     }
 }
 
@@ -40,18 +35,17 @@ public sealed class KeyGenerator : Java.Lang.Object
 
     public void Init(Java.Security.Spec.IAlgorithmParameterSpec spec) => _spec = spec as KeyGenParameterSpec;
 
-    /// <summary>A new random key; the Android keystore provider keeps it under the spec's alias.</summary>
+    /// <summary>A new key; the Android keystore provider keeps it under the spec's alias.</summary>
     public ISecretKey GenerateKey()
     {
-        var key = new SecretKey(_algorithm, RandomNumberGenerator.GetBytes((_spec?.KeySize > 0 ? _spec.KeySize : 128) / 8));
+        var key = new SecretKey(_algorithm);
         if (_provider == "AndroidKeyStore" && _spec != null)
             Java.Security.KeyStore.GetInstance(_provider).SetEntry(_spec.KeystoreAlias, key);
         return key;
     }
 
-    sealed class SecretKey(string algorithm, byte[] encoded) : Java.Lang.Object, ISecretKey
+    sealed class SecretKey(string algorithm) : Java.Lang.Object, ISecretKey
     {
         public string Algorithm { get; } = algorithm;
-        internal byte[] Encoded { get; } = encoded;
     }
 }

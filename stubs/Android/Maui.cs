@@ -12,7 +12,6 @@ namespace Microsoft.Maui
     {
         protected MauiApplication(IntPtr handle, Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
 
-        public static MauiApplication? Current { get; internal set; }
         public IServiceProvider Services { get; protected set; } = null!;
         public IApplication Application { get; protected set; } = null!;
 
@@ -20,7 +19,6 @@ namespace Microsoft.Maui
 
         public override void OnCreate()
         {
-            Current = this;
             IPlatformApplication.Current = this;
             AndroidEssentials.Install();
             Services = CreateMauiApp().Services;
@@ -81,7 +79,7 @@ namespace Microsoft.Maui
         }
     }
 
-    /// <summary>MAUI's web view handler on Android: the platform view is Android's WebView; Source loads, Reload/GoBack/GoForward/EvaluateJavaScriptAsync go to it.</summary>
+    /// <summary>MAUI's web view handler on Android: the platform view is Android's WebView; Source loads, Reload/GoBack/EvaluateJavaScriptAsync go to it.</summary>
     internal sealed class StandInWebViewHandler : ViewHandler<IWebView, Android.Webkit.WebView>
     {
         static readonly PropertyMapper<IWebView, StandInWebViewHandler> _mapper = new()
@@ -96,7 +94,6 @@ namespace Microsoft.Maui
         {
             [nameof(IWebView.Reload)] = (handler, _, _) => handler.PlatformView.Reload(),
             [nameof(IWebView.GoBack)] = (handler, _, _) => handler.PlatformView.GoBack(),
-            [nameof(IWebView.GoForward)] = (handler, _, _) => handler.PlatformView.GoForward(),
             [nameof(IWebView.EvaluateJavaScriptAsync)] = (handler, _, request) =>
             {
                 if (request is EvaluateJavaScriptAsyncRequest evaluate)

@@ -28,10 +28,9 @@ namespace Android.App
     /// <summary>A built notification.</summary>
     public sealed class Notification : Java.Lang.Object
     {
-        internal string Package, ChannelId, Title, Text, BigText, BigTitle;
-        internal int Number, Defaults, Priority, SmallIcon, Color;
-        internal bool AutoCancel, FullScreen;
-        internal PendingIntent ContentIntent, FullScreenIntent;
+        internal string Package, ChannelId, Title, Text;
+        internal int Number;
+        internal PendingIntent ContentIntent;
         internal Android.Graphics.Bitmap LargeIcon;
         internal Notification Copy() => (Notification)MemberwiseClone();
     }
@@ -45,43 +44,32 @@ namespace AndroidX.Core.App
     {
         public const int PriorityHigh = 1;
 
-        public abstract class Style : Java.Lang.Object
-        {
-            internal abstract void Apply(Notification notification);
-        }
+        public abstract class Style : Java.Lang.Object;
 
         public class BigTextStyle : Style
         {
-            string _bigText, _bigTitle;
-
-            public BigTextStyle BigText(string text) { _bigText = text; return this; }
-            public BigTextStyle SetBigContentTitle(string title) { _bigTitle = title; return this; }
-            internal override void Apply(Notification notification) { notification.BigText = _bigText; notification.BigTitle = _bigTitle; }
+            public BigTextStyle BigText(string text) => this;
+            public BigTextStyle SetBigContentTitle(string title) => this;
         }
 
         public class Builder(Context context, string channelId) : Java.Lang.Object
         {
             readonly Notification _n = new() { Package = context.PackageName, ChannelId = channelId };
-            Style _style;
 
-            public Builder SetAutoCancel(bool autoCancel) { _n.AutoCancel = autoCancel; return this; }
+            public Builder SetAutoCancel(bool autoCancel) => this;
             public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
             public Builder SetContentTitle(string title) { _n.Title = title; return this; }
             public Builder SetContentText(string text) { _n.Text = text; return this; }
-            public Builder SetStyle(Style style) { _style = style; return this; }
-            public Builder SetDefaults(int defaults) { _n.Defaults = defaults; return this; }
-            public Builder SetPriority(int priority) { _n.Priority = priority; return this; }
-            public Builder SetFullScreenIntent(PendingIntent intent, bool highPriority) { _n.FullScreenIntent = intent; _n.FullScreen = highPriority; return this; }
+            public Builder SetStyle(Style style) => this;
+            public Builder SetDefaults(int defaults) => this;
+            public Builder SetPriority(int priority) => this;
+            public Builder SetFullScreenIntent(PendingIntent intent, bool highPriority) => this;
             public Builder SetLargeIcon(Android.Graphics.Bitmap icon) { _n.LargeIcon = icon; return this; }
-            public Builder SetSmallIcon(int icon) { _n.SmallIcon = icon; return this; }
-            public Builder SetColor(int argb) { _n.Color = argb; return this; }
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetColor(int argb) => this;
             public Builder SetNumber(int number) { _n.Number = number; return this; }
 
-            public Notification Build()
-            {
-                _style?.Apply(_n);
-                return _n.Copy();
-            }
+            public Notification Build() => _n.Copy();
         }
     }
 

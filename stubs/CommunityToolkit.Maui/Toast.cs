@@ -6,11 +6,9 @@ namespace CommunityToolkit.Maui.Alerts;
 public class Toast : IToast
 {
     public string Text { get; private init; }
-    public ToastDuration Duration { get; private init; }
-    public double TextSize { get; private init; }
 
     public static IToast Make(string message, ToastDuration duration = ToastDuration.Short, double textSize = 14) =>
-        new Toast { Text = message, Duration = duration, TextSize = textSize };
+        new Toast { Text = message };
 
     public Task Show(CancellationToken token = default)
     {

@@ -11,7 +11,6 @@ public class BarcodeReaderOptions
 public class BarcodeResult
 {
     public string Value { get; init; }
-    public BarcodeFormat Format { get; init; }
 }
 
 public class BarcodeDetectionEventArgs(BarcodeResult[] results) : EventArgs

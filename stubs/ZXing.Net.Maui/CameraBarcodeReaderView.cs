@@ -39,6 +39,6 @@ public class CameraBarcodeReaderView : View
             StandIn.DeviceState.Log($"camera: {formatName} not among the reader's formats");
             return;
         }
-        BarcodesDetected?.Invoke(this, new BarcodeDetectionEventArgs([new BarcodeResult { Value = text, Format = format }]));
+        BarcodesDetected?.Invoke(this, new BarcodeDetectionEventArgs([new BarcodeResult { Value = text }]));
     }
 }

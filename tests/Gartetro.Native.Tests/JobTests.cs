@@ -207,7 +207,7 @@ public class JobTests
         var inFront = device.Take();
         Assert.Contains(Script + "push.messageRecieved('{\"id\":\"m1\",\"title\":\"T\",\"body\":\"B\",\"badge\":5", inFront);
         Assert.Contains("badge_count=5", inFront);
-        Assert.Contains(TestDevice.Server.Requests, r => r.Method == "POST" && r.Url == "http://demo.gartetroapp.example/report/m1");
+        Assert.True(SpinWait.SpinUntil(() => TestDevice.Server.Requests.Any(r => r.Method == "POST" && r.Url == "http://demo.gartetroapp.example/report/m1"), 5000));
 
         device.Run("pause", "push {\"data\":{\"id\":\"m2\"},\"notification\":{\"title\":\"T2\",\"body\":\"B2\"}}");
         var behind = device.Take();
@@ -265,10 +265,10 @@ public class JobTests
         TestDevice.Server.Pages[TestDevice.AppUrl] = new(200, TestDevice.AppPage, Headers: "Set-Cookie: session=abc; Path=/\r\n");
         device.LaunchReady().Take();
 
-        device.Run("download " + url + " 'attachment; filename=\"report.pdf\"' application/pdf", "wait 200");
-        Assert.Contains("permission request 14214: android.permission.WRITE_EXTERNAL_STORAGE", device.Take());
+        device.Run("download " + url + " 'attachment; filename=\"report.pdf\"' application/pdf");
+        Assert.Contains("permission request 14214: android.permission.WRITE_EXTERNAL_STORAGE", device.TakeUntil("permission request"));
 
-        device.Run("permission 14214 grant", "wait 200");
+        device.Run("permission 14214 grant");
         Assert.Equal("%PDF-report", File.ReadAllText(Path.Combine(device.Folder, "storage", "Download", "report.pdf")));
         Assert.Contains(TestDevice.Server.Requests, r => r.Url == url && r.Headers.Contains("Cookie: session=abc"));
     }

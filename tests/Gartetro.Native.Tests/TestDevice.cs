@@ -74,6 +74,19 @@ public sealed class TestDevice : IDisposable
         return string.Join('\n', lines);
     }
 
+    /// <summary>The log lines since the last call, once one of them has the text (work that the app runs on its own takes a while).</summary>
+    public string TakeUntil(string text)
+    {
+        var lines = Take();
+        for (var waited = 0; !lines.Contains(text) && waited < 5000; waited += 100)
+        {
+            Run("wait 100");
+            lines += "\n" + Take();
+        }
+
+        return lines;
+    }
+
     /// <summary>What the screen shows now.</summary>
     public string Screen()
     {
