@@ -13,7 +13,7 @@ public class JobTests
     private const string Script = "script: if(window.NativeBridgeCallback){ NativeBridgeCallback.";
 
     [Fact]
-    public void Launch_ShowsSplashUntilTheAppPageIsReady()
+    public void Launch_ShowsSplashUntilThePageIsReady()
     {
         using var device = new TestDevice().Run("launch", "wait 700");
 
@@ -26,10 +26,17 @@ public class JobTests
 
         device.Run("call basic_appIsReady {}");
         Assert.Contains($"web view {TestDevice.AppUrl}", device.Screen());
+
+        // A page outside the app shows once it has finished, the logout page after 3000 ms.
+        TestDevice.Server.Pages["http://login.gartetroapp.example/account/logout"] = new(200, TestDevice.AppPage);
+        device.Run("tap http://login.gartetroapp.example/account/logout");
+        Assert.Contains("spinner", device.Screen());
+        device.Run("wait 3500");
+        Assert.Contains("web view", device.Screen());
     }
 
     [Fact]
-    public void LoadErrors_RetryThreeTimesThenShowTheErrorUntilReload()
+    public void LoadErrors_RetryThreeTimesThenShowTheErrorUntilReloadOrTheNetworkComesBack()
     {
         using var device = new TestDevice();
         TestDevice.Server.Pages[TestDevice.AppUrl] = new(500, "down");
@@ -40,8 +47,12 @@ public class JobTests
         Assert.Contains("label \"Internal Server Error\", button \"Reload\"", error);
         Assert.DoesNotContain("spinner", error);
 
-        TestDevice.Server.Pages[TestDevice.AppUrl] = new(200, TestDevice.AppPage);
         device.Run("press Reload", "wait 100");
+        Assert.Equal(4, device.Take().Split('\n').Count(l => l.StartsWith($"web view: loaded {TestDevice.AppUrl} (500")));
+
+        TestDevice.Server.Pages[TestDevice.AppUrl] = new(200, TestDevice.AppPage);
+        device.Run("network off", "network on", "wait 100");
+        Assert.Contains($"web view: loaded {TestDevice.AppUrl} (200", device.Take());
         Assert.Contains("spinner", device.Screen());
     }
 
