@@ -16,7 +16,6 @@ namespace StandIn;
 public sealed class Device
 {
     const string MessagingEvent = "com.google.firebase.MESSAGING_EVENT";
-    const string InstanceIdEvent = "com.google.firebase.INSTANCE_ID_EVENT";
     static readonly TimeSpan _settle = TimeSpan.FromMilliseconds(150), _maxWait = TimeSpan.FromSeconds(20);
     static readonly Looper _bridgeThread = new("JavaBridge", false);
 
@@ -79,7 +78,7 @@ public sealed class Device
             case "token":
                 DeviceState.FirebaseToken = args[0];
                 File.WriteAllText(Path.Combine(DeviceState.Folder, "firebase_token.txt"), args[0]);
-                ToServices(s => s.Actions.Contains(MessagingEvent) || s.Actions.Contains(InstanceIdEvent), s => s.OnNewToken(args[0]));
+                ToServices(s => s.Actions.Contains(MessagingEvent), s => s.OnNewToken(args[0]));
                 break;
             case "permission": AndroidSystem.AnswerPermissions(int.Parse(args[0]), args[1] == "grant"); break;
             case "result": AndroidSystem.AnswerActivity(int.Parse(args[0]), args[1] == "ok" ? Result.Ok : Result.Canceled, args.Skip(2).ToArray()); break;

@@ -12,7 +12,7 @@ using Gartetro.Native.Utilities;
 namespace Gartetro.Native.Platforms.Android.Notifications;
 
 /// <summary>
-/// Receives push messages; dependencies come from the app's service provider, since Android creates
+/// Receives push messages and new tokens; dependencies come from the app's service provider, since Android creates
 /// the service itself.
 /// </summary>
 [Service(DirectBootAware = true, Exported = false)]
@@ -110,6 +110,8 @@ public class FcmMessagingService : FirebaseMessagingService
 
 		return netAppProcessInfo.Importance != Importance.Foreground;
 	}
+
+	public override void OnNewToken(string token) => _applicationEventService.PushTokenRefreshed(token);
 
 	public override void OnDeletedMessages()
 	{
