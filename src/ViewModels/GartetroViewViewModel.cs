@@ -27,7 +27,12 @@ public class GartetroViewViewModel : INotifyPropertyChanged
         // An app-domain page stays on the splash until it calls basic_appIsReady.
         applicationEventService.OnAppReady += (s, e) => SetContentLoaded(0);
         applicationEventService.OnReloadWebView += (s, e) => MainThread.BeginInvokeOnMainThread(Reload);
-        applicationEventService.OnAppOpenedFromUrl += (s, uri) => MainThread.BeginInvokeOnMainThread(() => Source = uri);
+        applicationEventService.OnAppOpenedFromUrl += (s, uri) => MainThread.BeginInvokeOnMainThread(() =>
+        {
+            SetError();
+            SetLoading(true);
+            Source = uri;
+        });
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

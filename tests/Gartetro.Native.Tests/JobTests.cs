@@ -321,6 +321,13 @@ public class JobTests
 
         device.Run("open https://www.example.org/");
         Assert.DoesNotContain("web view: load", device.Take());
+
+        // A link opened while the error screen shows replaces it.
+        using var failed = new TestDevice();
+        TestDevice.Server.Pages[TestDevice.AppUrl] = new(500, "down");
+        TestDevice.Server.Pages["http://demo.gartetroapp.example/orders"] = new(200, TestDevice.AppPage);
+        failed.Run("launch", "wait 300", "open http://demo.gartetroapp.example/orders", "call basic_appIsReady {}", "wait 100");
+        Assert.Contains("web view http://demo.gartetroapp.example/orders", failed.Screen());
     }
 
     [Fact]
