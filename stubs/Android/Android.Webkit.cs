@@ -10,7 +10,7 @@ using StandIn;
 
 namespace Android.Webkit;
 
-public enum MixedContentHandling { AlwaysAllow = 0 }
+public enum MixedContentHandling { AlwaysAllow = 0, NeverAllow = 1 }
 
 public enum ClientError
 {

@@ -1,9 +1,11 @@
-// Stand-in for Java.Net.URL and URLConnection (Java runtime of Xamarin.Android): a real HTTP GET through the device's network (HttpClient, honouring http_proxy).
+// Stand-in for Java.Net.URL and URLConnection (Java runtime of Xamarin.Android): a real HTTP GET through the device's network (HttpClient, honouring http_proxy); failures are Java IO exceptions, as on Android.
 namespace Java.Net;
+
+public class MalformedURLException(string message) : Java.IO.IOException(message);
 
 public class URL(string spec) : Java.Lang.Object
 {
-    readonly System.Uri _uri = new(spec);
+    readonly System.Uri _uri = System.Uri.TryCreate(spec, System.UriKind.Absolute, out var uri) ? uri : throw new MalformedURLException("no protocol: " + spec);
 
     public URLConnection OpenConnection() => new(_uri);
     public override string ToString() => _uri.ToString();
@@ -17,15 +19,19 @@ public class URLConnection : Java.Lang.Object
 
     internal URLConnection(System.Uri uri) => _uri = uri;
 
-    /// <summary>Connects on first use and reads the response body; an error status throws, as HttpURLConnection does.</summary>
+    /// <summary>Connects on first use and reads the response body; a failed request or an error status throws an IOException, as HttpURLConnection does.</summary>
     public Stream InputStream
     {
         get
         {
             if (_inputStream != null) return _inputStream;
-            var response = _client.Send(new HttpRequestMessage(HttpMethod.Get, _uri));
-            response.EnsureSuccessStatusCode();
-            return _inputStream = response.Content.ReadAsStream();
+            try
+            {
+                var response = _client.Send(new HttpRequestMessage(HttpMethod.Get, _uri));
+                response.EnsureSuccessStatusCode();
+                return _inputStream = response.Content.ReadAsStream();
+            }
+            catch (HttpRequestException e) { throw new Java.IO.IOException(e.Message); }
         }
     }
 }

@@ -3,11 +3,17 @@ namespace Java.Util.Concurrent;
 
 public interface IExecutor { }
 
-public interface IExecutorService : IExecutor { }
+public interface IExecutorService : IExecutor
+{
+    void Shutdown();
+}
 
 public static class Executors
 {
     public static IExecutorService NewSingleThreadExecutor() => new SingleThreadExecutor();
 
-    sealed class SingleThreadExecutor : Java.Lang.Object, IExecutorService { }
+    sealed class SingleThreadExecutor : Java.Lang.Object, IExecutorService
+    {
+        public void Shutdown() { }
+    }
 }

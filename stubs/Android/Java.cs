@@ -114,13 +114,15 @@ namespace Java.IO
             lock (_deleteOnExit)
             {
                 foreach (var path in _deleteOnExit)
-                    try { System.IO.File.Delete(path); } catch (IOException) { }
+                    try { System.IO.File.Delete(path); } catch (System.IO.IOException) { }
                 _deleteOnExit.Clear();
             }
         }
 
         public override string ToString() => _path;
     }
+
+    public class IOException(string message) : Java.Lang.Exception(message);
 }
 
 namespace Android.Runtime

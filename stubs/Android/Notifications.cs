@@ -29,7 +29,7 @@ namespace Android.App
     public sealed class Notification : Java.Lang.Object
     {
         internal string Package, ChannelId, Title, Text;
-        internal int Number;
+        internal int Number, SmallIcon;
         internal PendingIntent ContentIntent;
         internal Android.Graphics.Bitmap LargeIcon;
         internal Notification Copy() => (Notification)MemberwiseClone();
@@ -65,7 +65,7 @@ namespace AndroidX.Core.App
             public Builder SetPriority(int priority) => this;
             public Builder SetFullScreenIntent(PendingIntent intent, bool highPriority) => this;
             public Builder SetLargeIcon(Android.Graphics.Bitmap icon) { _n.LargeIcon = icon; return this; }
-            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetSmallIcon(int icon) { _n.SmallIcon = icon; return this; }
             public Builder SetColor(int argb) => this;
             public Builder SetNumber(int number) { _n.Number = number; return this; }
 
@@ -73,15 +73,18 @@ namespace AndroidX.Core.App
         }
     }
 
-    /// <summary>Posts notifications through the system's notification service; the device logs each one.</summary>
+    /// <summary>Posts notifications through the system's notification service; the device logs each one. One without a small icon is refused, as Android does.</summary>
     public sealed class NotificationManagerCompat : Java.Lang.Object
     {
         NotificationManagerCompat() { }
 
         public static NotificationManagerCompat From(Context context) => new();
 
-        public void Notify(int id, Notification n) =>
+        public void Notify(int id, Notification n)
+        {
+            if (n.SmallIcon == 0) throw new Java.Lang.IllegalArgumentException("Invalid notification (no valid small icon)");
             DeviceState.Log($"notification {id}: title=\"{n.Title}\" body=\"{n.Text}\" number={n.Number} channel={n.ChannelId} package={n.Package}"
                 + (n.LargeIcon != null ? " large-icon" : "") + (n.ContentIntent != null ? " content-intent=" + n.ContentIntent : ""));
+        }
     }
 }
