@@ -157,7 +157,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
             platformWebView.Settings.JavaScriptEnabled = true;
             platformWebView.Settings.DomStorageEnabled = true;
             platformWebView.Settings.DatabaseEnabled = true;
-            platformWebView.Settings.MixedContentMode = MixedContentHandling.AlwaysAllow;
+            platformWebView.Settings.MixedContentMode = MixedContentHandling.NeverAllow;
             platformWebView.Settings.SetSupportMultipleWindows(false);
             GeolocationEnabled = IsDeviceLocationEnabled();
             platformWebView.Settings.SetGeolocationEnabled(GeolocationEnabled);
@@ -407,7 +407,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
                 if (!description.Equals("net::ERR_CACHE_MISS", StringComparison.OrdinalIgnoreCase))
                 {
                     TrackErrorOnPageError(errorType, errorCode, description, failingUrl, errorObject);
-                    if (failingUrl == this.Source.ToString())
+                    if (failingUrl == (this.Source as UrlWebViewSource)?.Url)
                     {
                         // Potentially retry loading the URL again if failed
                         if (_errorRetryCount >= 3)
@@ -426,7 +426,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
                 }
                 break;
             case AdvancedWebViewClientErrorType.HttpError:
-                if (failingUrl == this.Source.ToString())
+                if (failingUrl == (this.Source as UrlWebViewSource)?.Url)
                 {
                     TrackErrorOnPageError(errorType, errorCode, description, failingUrl, errorObject);
                     // Potentially retry loading the URL again if failed
@@ -609,7 +609,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
                 {
                     if (_fileUploadCallbackFirst != null)
                     {
-                        _fileUploadCallbackFirst.OnReceiveValue(intent.Data);
+                        _fileUploadCallbackFirst.OnReceiveValue(Android.Net.Uri.Parse(GetCapturedMediaPath()));
                         _fileUploadCallbackFirst = null;
                     }
                     else if (_fileUploadCallbackSecond != null)
@@ -874,7 +874,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
                 captureIntent.SetPackage(resolveInfo.ActivityInfo.PackageName);
                 captureIntent.PutExtra(MediaStore.ExtraOutput, uri);
                 captureIntent.SetFlags(ActivityFlags.GrantWriteUriPermission);
-                captureIntent.SetFlags(ActivityFlags.GrantReadUriPermission);
+                captureIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
                 listOfURIs.Add(captureIntent);
             }

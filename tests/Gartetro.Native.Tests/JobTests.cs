@@ -193,6 +193,9 @@ public class JobTests
 
         device.Run("call browser_openlink https://www.example.org/");
         Assert.Contains("activity started: Intent { act=android.intent.action.VIEW cat=[android.intent.category.BROWSABLE] dat=https://www.example.org/ }", device.Take());
+
+        device.Run("call browser_openlink foo://bar");
+        Assert.Contains("bridge: browser_openlink returned", device.Take());
     }
 
     [Fact]
@@ -206,6 +209,12 @@ public class JobTests
 
         device.Run("share-target");
         Assert.Contains(Script + "sharing.shareOnFacebook('{\"status\":\"success\"}')", device.Take());
+
+        // The user closes the chooser without a target.
+        var dismissed = device.Service<IGartetroSharingService>().RequestAsync(new() { Text = "Look" });
+        device.Run("result 51427 cancel");
+        Assert.True(dismissed.Wait(5000));
+        Assert.False(dismissed.Result);
     }
 
     [Fact]
@@ -224,6 +233,17 @@ public class JobTests
         var behind = device.Take();
         Assert.Contains("title=\"T2\" body=\"B2\"", behind);
         Assert.DoesNotContain("push.messageRecieved", behind);
+
+        // An image entry becomes the large icon; one that can't be had leaves it out.
+        TestDevice.Server.Pages["http://demo.gartetroapp.example/logo.gif"] = new(200, "GIF89a", "image/gif");
+        device.Run("push {\"data\":{\"id\":\"m3\",\"title\":\"T3\",\"image\":\"http://demo.gartetroapp.example/logo.gif\"}}",
+            "push {\"data\":{\"id\":\"m4\",\"title\":\"T4\",\"image\":\"no url\"}}");
+        var images = device.Take();
+        Assert.Contains("title=\"T3\" body=\"\" number=0 channel=local_notification package=com.gartetro.native large-icon", images);
+        Assert.Contains("title=\"T4\" body=\"\" number=0 channel=local_notification package=com.gartetro.native content-intent", images);
+
+        device.Run("resume", "call push_togglePush false", "push {\"data\":{\"id\":\"m5\",\"title\":\"T5\"}}");
+        Assert.DoesNotContain("push.messageRecieved", device.Take());
     }
 
     [Fact]
@@ -258,7 +278,7 @@ public class JobTests
         Assert.Contains("permission request 14213: android.permission.CAMERA, android.permission.WRITE_EXTERNAL_STORAGE", device.Take());
 
         device.Run("permission 14213 grant");
-        Assert.Contains("android.intent.extra.INITIAL_INTENTS=[Intent { act=android.media.action.IMAGE_CAPTURE", device.Take());
+        Assert.Contains("android.intent.extra.INITIAL_INTENTS=[Intent { act=android.media.action.IMAGE_CAPTURE flg=0x3", device.Take());
 
         device.Run("result 51426 ok content://media/external/images/1");
         Assert.Contains("page received files: content://media/external/images/1", device.Take());

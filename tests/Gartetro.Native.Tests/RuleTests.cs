@@ -73,6 +73,7 @@ public class RuleTests
         Assert.False(navigation.IsAllowedExternalDomain("https://evillogin.microsoftonline.com/"));
         Assert.True(navigation.IsGartetroMediaDomain("https://media.gartetroapp.example/download/1", "download"));
         Assert.False(navigation.IsGartetroMediaDomain("https://media.gartetroapp.example/view/1", "download"));
+        Assert.False(navigation.IsGartetroMediaDomain("https://media.gartetroapp.example.evil.example/download/1", "download"));
         Assert.True(navigation.IsLogoutPage("http://login.gartetroapp.example/account/logout?x=1"));
         Assert.False(navigation.IsLogoutPage("http://demo.gartetroapp.example/account/logout"));
         Assert.True(navigation.IsUriEqual(new UrlWebViewSource { Url = "http://demo.gartetroapp.example/A?B=1" }, new UrlWebViewSource { Url = "http://demo.gartetroapp.example/a?b=1" }));
@@ -202,8 +203,8 @@ public class RuleTests
             [
                 @"NativeBridgeCallback.a.b('it\u0027s \u0022x\u0022\n');",
                 "NativeBridgeCallback.a.b('');",
-                @"NativeBridgeCallback.a.b('{""status"":""it\u0027s \u0022x\u0022\\\x6E""}');",
-                @"NativeBridgeCallback.a.b('{""name"":""o\u0027k""}');",
+                @"NativeBridgeCallback.a.b('{""status"":""it\\u0027s \\u0022x\\u0022\\n""}');",
+                @"NativeBridgeCallback.a.b('{""name"":""o\\u0027k""}');",
                 "NativeBridgeCallback.a.b();"
             ],
             scripts);

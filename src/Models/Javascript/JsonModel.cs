@@ -32,17 +32,14 @@ public abstract class JsonModel
     public static string ToJsonForJavascriptString(object obj) => ToJsonForJavascriptString(ToJson(obj));
 
     /// <summary>
-    /// A single quote becomes \x27, and serializer escapes become hex escapes. After JavaScript
-    /// parses a single-quoted literal, the text is the JSON again.
+    /// Every backslash of the serializer's escapes is doubled and a single quote becomes \x27.
+    /// After JavaScript parses a single-quoted literal, the text is the JSON again.
     /// </summary>
     private static string ToJsonForJavascriptString(string jsonValue)
     {
         return jsonValue
+            .Replace("\\", "\\\\")
             .Replace("'", "\\x27")
-            .Replace("\\\"", "\\\\\\x22")
-            .Replace("\\t", "\\\\\\x74")
-            .Replace("\\r", "\\\\\\x72")
-            .Replace("\\n", "\\\\\\x6E")
         ;
     }
 }

@@ -67,7 +67,9 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
 
     private class DialogInterfaceOnClickListener : Java.Lang.Object, IDialogInterfaceOnClickListener
     {
-        public void OnClick(IDialogInterface? dialog, int which) { }
+        public Action? OnClicked { get; set; }
+
+        public void OnClick(IDialogInterface? dialog, int which) => OnClicked?.Invoke();
     }
 
 
@@ -165,7 +167,10 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
             BiometricPrompt prompt = new BiometricPrompt.Builder(Platform.AppContext)
                 .SetTitle(promptTitle)
                 .SetDescription("Authenticate using your biometric credential")
-                .SetNegativeButton("Cancel", executorService, new DialogInterfaceOnClickListener())
+                .SetNegativeButton("Cancel", executorService, new DialogInterfaceOnClickListener
+                {
+                    OnClicked = () => callbackTask.TrySetResult(new BiometricAuthenticatorResult(BiometricStatus.Cancelled))
+                })
                 .Build();
 
             try
@@ -197,6 +202,10 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
                        ErrorMessage = ex.Message,
                        ErrorCode = "BIOMETRIC_UNKNOWN_ERROR"
                    });
+            }
+            finally
+            {
+                executorService.Shutdown();
             }
         });
 

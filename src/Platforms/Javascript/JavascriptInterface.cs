@@ -495,6 +495,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
         }
         catch (Exception ex)
         {
+            model.Status = BiometricStatus.Error;
             model.ErrorCode = "BIOMETRIC_UNKNOWN_ERROR";
             model.ErrorMessage = ex.Message;
             _logger.LogError(ex, "Failed to remove PinCode");
@@ -824,16 +825,21 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
     {
         LogMethodExecution(nameof(Browser_OpenLink));
 
-        // The text is not checked, so a null, malformed or unhandled link throws on the calling
-        // thread.
-        var uri = global::Android.Net.Uri.Parse(text);
-        var intent = new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, uri);
-        intent.AddCategory(global::Android.Content.Intent.CategoryBrowsable);
-        // Component and selector are cleared so that the intent goes only to an activity that
-        // handles browsable ACTION_VIEW links.
-        intent.SetComponent(null);
-        intent.SetSelector(null);
-        Platform.CurrentActivity!.StartActivity(intent);
+        try
+        {
+            var uri = global::Android.Net.Uri.Parse(text);
+            var intent = new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, uri);
+            intent.AddCategory(global::Android.Content.Intent.CategoryBrowsable);
+            // Component and selector are cleared so that the intent goes only to an activity that
+            // handles browsable ACTION_VIEW links.
+            intent.SetComponent(null);
+            intent.SetSelector(null);
+            Platform.CurrentActivity!.StartActivity(intent);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Failed to open link (JS Interface)");
+        }
     }
     #endregion Browser
 

@@ -91,17 +91,14 @@ public class LocalNotificationService : ILocalNotificationService, IBaseLocalNot
 
         builder.SetFullScreenIntent(null, true);
 
-        // The small icon and colour are set only when the payload has no "image" entry. A failed
-        // download leaves the large icon null.
+        // A payload "image" entry becomes the large icon. A failed download leaves it null.
         if (message.Payload.TryGetValue("image", out var imageUrl))
         {
             builder.SetLargeIcon(GetBitmapFromUrl(imageUrl));
         }
-        else
-        {
-            builder.SetSmallIcon(Resource.Drawable.notification_icon);
-            builder.SetColor(ContextCompat.GetColor(context, Resource.Color.colorPrimary));
-        }
+
+        builder.SetSmallIcon(Resource.Drawable.notification_icon);
+        builder.SetColor(ContextCompat.GetColor(context, Resource.Color.colorPrimary));
             
         if (message.Badge != null)
         {
@@ -127,10 +124,11 @@ public class LocalNotificationService : ILocalNotificationService, IBaseLocalNot
             // policy stays changed for that thread afterwards.
             global::Android.OS.StrictMode.SetThreadPolicy(new global::Android.OS.StrictMode.ThreadPolicy.Builder().PermitNetwork().Build());
             var connection = new URL(url).OpenConnection();
+            using var inputStream = connection?.InputStream;
 
-            return global::Android.Graphics.BitmapFactory.DecodeStream(connection?.InputStream);
+            return global::Android.Graphics.BitmapFactory.DecodeStream(inputStream);
         }
-        catch (IOException ex)
+        catch (Java.IO.IOException ex)
         {
             Log.Error("GARTETRO", ex.Message);
         }

@@ -224,7 +224,7 @@ public sealed class HttpService : IHttpService
 
 		if (response.IsSuccessStatusCode)
 		{
-			foreach (var item in response.Headers)
+			foreach (var item in response.Headers.Concat(response.Content.Headers))
 			{
 				headers.Add(item.Key, item.Value?.FirstOrDefault());
 			}

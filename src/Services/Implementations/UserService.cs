@@ -55,15 +55,14 @@ public sealed class UserService : IUserService
     }
 
     /// <summary>
-    /// Opting out removes the key rather than storing false, so the value read back afterwards is
-    /// the default of true. Only IsLoggedIn keeps push messages hidden.
+    /// Opting out stores false, so push messages stay hidden until the user allows them again.
     /// </summary>
     public void ToggleAllowPushNotifications(bool allowPush)
     {
         Preferences.Default.Remove(_keyUserAllowsPushNotifications_Obsolete);
         if (!allowPush)
         {
-            Preferences.Default.Remove(_keyUserAllowsPushNotifications);
+            Preferences.Default.Set(_keyUserAllowsPushNotifications, false);
         }
         else
         {

@@ -248,9 +248,7 @@ public class WebViewNavigationService : IWebViewNavigationService
             {
                 foreach (var domain in WebViewNavigationUtilityConstants._mediaDomains)
                 {
-                    // This is a substring test, so a host that contains a media domain anywhere in
-                    // its name matches.
-                    if (uri.Host.Contains(domain))
+                    if (IsHostOrSubdomainOf(uri.Host, domain))
                     {
                         return true;
                     }

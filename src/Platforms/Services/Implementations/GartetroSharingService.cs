@@ -3,6 +3,7 @@ using Android.Content;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Gartetro.Native.Platforms.Android.BroadcastReceivers;
+using Gartetro.Native.Platforms.Events;
 using Gartetro.Native.Services.Interfaces;
 using Gartetro.Native.NativeLogger;
 
@@ -12,11 +13,27 @@ namespace Gartetro.Native.Platforms.Services.Implementations;
 
 public class GartetroSharingService : IGartetroSharingService
 {
+    private static readonly int REQUEST_CODE_SHARE_CHOOSER = 51427;
     private readonly ILogger<ApplicationLog> _logger;
+    private string? _chooserTcsKey;
     
-    public GartetroSharingService(ILogger<ApplicationLog> logger)
+    public GartetroSharingService(ILogger<ApplicationLog> logger, INativeWebEventService nativeWebEventService)
     {
         _logger = logger;
+        nativeWebEventService.OnActivityResult += OnActivityResult;
+    }
+
+    /// <summary>
+    /// The chooser answers when it closes. A share whose target was not picked by then ends with
+    /// false; a picked target's receiver has already completed and removed its source.
+    /// </summary>
+    private void OnActivityResult(object? sender, ActivityResultRequests activityResultRequests)
+    {
+        if (activityResultRequests.RequestCode == REQUEST_CODE_SHARE_CHOOSER && _chooserTcsKey != null)
+        {
+            TaskCompletionSourceStore.Get(_chooserTcsKey)?.TrySetResult(false);
+            TaskCompletionSourceStore.Remove(_chooserTcsKey);
+        }
     }
 
     public async Task<bool> RequestAsync(ShareTextRequest request)
@@ -35,8 +52,8 @@ public class GartetroSharingService : IGartetroSharingService
     }
 
     /// <summary>
-    /// The returned task completes when the share receiver sets the stored source, not when the
-    /// chooser closes.
+    /// The returned task completes with true when the share receiver sets the stored source, or
+    /// with false when the chooser closes without a target.
     /// </summary>
     private async Task<bool> PlatformRequestAsync(ShareTextRequest request)
     {
@@ -45,6 +62,7 @@ public class GartetroSharingService : IGartetroSharingService
         // Registered before the chooser starts, so the key is already in the store when a target
         // is picked.
         var tcsKey = TaskCompletionSourceStore.Add(tcs);
+        _chooserTcsKey = tcsKey;
 
         if (!string.IsNullOrWhiteSpace(request.Text))
         {
@@ -77,10 +95,11 @@ public class GartetroSharingService : IGartetroSharingService
             }
 
             var chooserIntent = Intent.CreateChooser(sendIntent, request.Title ?? string.Empty, pendingIntent.IntentSender);
-            AndroidPlatform.CurrentActivity.StartActivity(chooserIntent);
+            AndroidPlatform.CurrentActivity.StartActivityForResult(chooserIntent, REQUEST_CODE_SHARE_CHOOSER);
         }
         catch (Exception e)
         {
+            TaskCompletionSourceStore.Remove(tcsKey);
             _logger.LogError(e, "{message}", e.Message);
             throw;
         }

@@ -1,8 +1,8 @@
 namespace Gartetro.Native.Platforms.Services.Implementations;
 
 /// <summary>
-/// Maps a fresh GUID key to a pending share's source. The receiver removes each entry after
-/// completing it.
+/// Maps a fresh GUID key to a pending share's source. Whoever completes an entry (the receiver,
+/// or the sharing service when the chooser closes) removes it.
 /// </summary>
 public static class TaskCompletionSourceStore
 {
