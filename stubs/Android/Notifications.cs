@@ -6,7 +6,7 @@ namespace Android.App
 {
     public enum NotificationImportance { High = 4 }
 
-    public enum DefaultNotificationValues { All = -1 }
+    public enum NotificationDefaults { All = -1 }
 
     public class NotificationChannel(string id, string name, NotificationImportance importance) : Java.Lang.Object
     {

@@ -86,7 +86,7 @@ public class LocalNotificationService : ILocalNotificationService, IBaseLocalNot
             .SetContentText(message.Body)
             .SetStyle(new NotificationCompat.BigTextStyle()
                 .BigText(message.Body).SetBigContentTitle(message.Title))
-            .SetDefaults((int)DefaultNotificationValues.All)
+            .SetDefaults((int)NotificationDefaults.All)
             .SetPriority(NotificationCompat.PriorityHigh);
 
         builder.SetFullScreenIntent(null, true);
