@@ -21,7 +21,7 @@ public class BiometricPinResultModel : JsonModel
         if (Status == BiometricStatus.Unknown)
         {
             ErrorMessage ??= "Unknown error.";
-            ErrorCode ??= "BIOMETRIC_UNKNOWN_ERROR";
+            ErrorCode ??= BiometricErrorCodes.BiometricUnknownError;
         }
 
         return base.ToJson();

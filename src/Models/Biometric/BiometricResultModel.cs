@@ -20,7 +20,7 @@ public class BiometricResultModel : JsonModel
         if (Status == BiometricStatus.Unknown)
         {
             ErrorMessage ??= "Unknown error.";
-            ErrorCode ??= "BIOMETRIC_UNKNOWN_ERROR";
+            ErrorCode ??= BiometricErrorCodes.BiometricUnknownError;
         }
 
         return base.ToJson();

@@ -25,7 +25,7 @@ public class BiometricStatusResultModel : JsonModel
         if (Status == BiometricStatus.Unknown)
         {
             ErrorMessage ??= "Unknown error.";
-            ErrorCode ??= "BIOMETRIC_UNKNOWN_ERROR";
+            ErrorCode ??= BiometricErrorCodes.BiometricUnknownError;
         }
 
         return base.ToJson();

@@ -98,7 +98,7 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
             return new()
             {
                 Status = BiometricStatus.Error,
-                ErrorCode = "BIOMETRIC_UNKNOWN_ERROR",
+                ErrorCode = BiometricErrorCodes.BiometricUnknownError,
                 ErrorMessage = "User token is required."
             };
         }
@@ -108,7 +108,7 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
             return new()
             {
                 Status = BiometricStatus.Error,
-                ErrorCode = "BIOMETRIC_NOT_AVAILABLE",
+                ErrorCode = BiometricErrorCodes.BiometricNotAvailable,
                 ErrorMessage = $"Biometric is not available on android version {_appService.GartetroAppInfo.OsVersion}. Requires at least version 28+"
             };
         }
@@ -156,7 +156,7 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
                                 new BiometricAuthenticatorResult()
                                 {
                                     Status = BiometricStatus.Error,
-                                    ErrorCode = "BIOMETRIC_AUTHENTICATION_FAILED",
+                                    ErrorCode = BiometricErrorCodes.BiometricAuthenticationFailed,
                                     ErrorMessage = errorString,
                                 });
                             break;
@@ -190,7 +190,7 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
                    {
                        Status = BiometricStatus.Error,
                        ErrorMessage = ex.Message,
-                       ErrorCode = "BIOMETRIC_CHANGED"
+                       ErrorCode = BiometricErrorCodes.BiometricChanged
                    });
             }
             catch (Exception ex)
@@ -200,7 +200,7 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
                    {
                        Status = BiometricStatus.Error,
                        ErrorMessage = ex.Message,
-                       ErrorCode = "BIOMETRIC_UNKNOWN_ERROR"
+                       ErrorCode = BiometricErrorCodes.BiometricUnknownError
                    });
             }
             finally

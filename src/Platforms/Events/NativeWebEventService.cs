@@ -96,7 +96,7 @@ namespace Gartetro.Native.Platforms.Events
         {
             // The method name goes into the script unencoded, so it must be a plain identifier on
             // NativeBridgeCallback; the call passes no arguments.
-            InvokeJavascript("NativeBridgeCallback." + method + "();");
+            InvokeJavascript(Constants.JavascriptCallbackMethodName + "." + method + "();");
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Gartetro.Native.Platforms.Events
         /// </summary>
         private void InvokeJavascriptMethodWithLiteral(string method, string literal)
         {
-            InvokeJavascript($"{"NativeBridgeCallback"}.{method}('{literal}');");
+            InvokeJavascript($"{Constants.JavascriptCallbackMethodName}.{method}('{literal}');");
         }
 
         public void InvokeJavascriptMethodWithValue(string method, JsonModel jsonValue)

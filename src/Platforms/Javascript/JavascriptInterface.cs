@@ -376,7 +376,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
             catch (Exception ex)
             {
                 model.Status = BiometricStatus.Error;
-                model.ErrorCode = "BIOMETRIC_UNKNOWN_ERROR";
+                model.ErrorCode = BiometricErrorCodes.BiometricUnknownError;
                 model.ErrorMessage = ex.Message;
                 _logger.LogError(ex, "Unknow Error on biometric check to se if bimetric is available.");
             }
@@ -447,7 +447,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
                 }
 
                 model.Status = BiometricStatus.Error;
-                model.ErrorCode = "BIOMETRIC_NOT_AVAILABLE";
+                model.ErrorCode = BiometricErrorCodes.BiometricNotAvailable;
                 model.ErrorMessage = "No biometric was available to load";
 
                 return model.ToJson();
@@ -464,7 +464,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
         {
             model.Status = BiometricStatus.Error;
             model.ErrorMessage = ex.Message;
-            model.ErrorCode = "BIOMETRIC_UNKNOWN_ERROR";
+            model.ErrorCode = BiometricErrorCodes.BiometricUnknownError;
         }
 
         return model.ToJson();
@@ -496,7 +496,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
         catch (Exception ex)
         {
             model.Status = BiometricStatus.Error;
-            model.ErrorCode = "BIOMETRIC_UNKNOWN_ERROR";
+            model.ErrorCode = BiometricErrorCodes.BiometricUnknownError;
             model.ErrorMessage = ex.Message;
             _logger.LogError(ex, "Failed to remove PinCode");
         }
@@ -537,7 +537,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
             if (!_biometricAuthenticationService.SaveAuthenticationAsync(requestModel.UserToken, requestModel.PinCode).GetAwaiter().GetResult())
             {
                 model.Status = BiometricStatus.Error;
-                model.ErrorCode = "BIOMETRIC_SAVE_FAILED";
+                model.ErrorCode = BiometricErrorCodes.BiometricSaveFailed;
                 model.ErrorMessage = "Failed to securely store pin.";
 
                 return model.ToJson();
@@ -550,7 +550,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
         catch (Exception ex)
         {
             model.Status = BiometricStatus.Error;
-            model.ErrorCode = "BIOMETRIC_SAVE_FAILED";
+            model.ErrorCode = BiometricErrorCodes.BiometricSaveFailed;
             model.ErrorMessage = ex.Message;
             _logger.LogError(ex, "Failed to save biometric");
         }
@@ -574,7 +574,7 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
             return new BiometricStatusResultModel
             {
                 Status = BiometricStatus.Error,
-                ErrorCode = "BIOMETRIC_NOT_AVAILABLE",
+                ErrorCode = BiometricErrorCodes.BiometricNotAvailable,
                 ErrorMessage = "The user can't authenticate because a security vulnerability has been discovered with one or more hardware sensors."
             };
         }
@@ -586,17 +586,17 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
             BiometricSuccess => new BiometricStatusResultModel { Status = BiometricStatus.Available, Types = ["FINGERPRINT"] },
             BiometricErrorNoneEnrolled => new BiometricStatusResultModel
             {
-                Status = BiometricStatus.Error, ErrorCode = "BIOMETRIC_NOT_AVAILABLE",
+                Status = BiometricStatus.Error, ErrorCode = BiometricErrorCodes.BiometricNotAvailable,
                 ErrorMessage = "The user can't authenticate because no biometric or device credential is enrolled."
             },
             BiometricErrorNoHardware => new BiometricStatusResultModel
             {
-                Status = BiometricStatus.Error, ErrorCode = "BIOMETRIC_NOT_AVAILABLE",
+                Status = BiometricStatus.Error, ErrorCode = BiometricErrorCodes.BiometricNotAvailable,
                 ErrorMessage = "The user can't authenticate because there is no suitable hardware (e.g. no biometric sensor or no keyguard)."
             },
             BiometricErrorHwUnavailable => new BiometricStatusResultModel
             {
-                Status = BiometricStatus.Error, ErrorCode = "BIOMETRIC_NOT_AVAILABLE", ErrorMessage = "The user can't authenticate because the hardware is unavailable."
+                Status = BiometricStatus.Error, ErrorCode = BiometricErrorCodes.BiometricNotAvailable, ErrorMessage = "The user can't authenticate because the hardware is unavailable."
             },
             _ => new BiometricStatusResultModel()
         };
