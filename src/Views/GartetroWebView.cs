@@ -806,20 +806,20 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
         {
             if (_fileUploadIntent.Extras?.ContainsKey(Intent.ExtraInitialIntents) == true)
             {
-                IParcelable[]? excuses = null;
+                IParcelable[]? initialIntents = null;
                 if (OperatingSystem.IsAndroidVersionAtLeast(33))
                 {
-                    excuses = _fileUploadIntent.Extras?.GetParcelableArray(Intent.ExtraInitialIntents, Java.Lang.Class.FromType(typeof(Intent)))?.Cast<IParcelable>().ToArray();
+                    initialIntents = _fileUploadIntent.Extras?.GetParcelableArray(Intent.ExtraInitialIntents, Java.Lang.Class.FromType(typeof(Intent)))?.Cast<IParcelable>().ToArray();
                 }
                 else
                 {
-                    excuses = _fileUploadIntent.Extras?.GetParcelableArray(Intent.ExtraInitialIntents);
+                    initialIntents = _fileUploadIntent.Extras?.GetParcelableArray(Intent.ExtraInitialIntents);
                 }
 
-                if (excuses != null && excuses.Length != 0)
+                if (initialIntents != null && initialIntents.Length != 0)
                 {
                     var listOfExtraIntents = new List<Intent>();
-                    foreach (Intent intent in excuses)
+                    foreach (Intent intent in initialIntents)
                     {
                         switch (intent.Action)
                         {
@@ -855,7 +855,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
 
     List<Intent> CreateFileCaptures(Activity a, Intent i, string filePrefix, string fileSuffix, ref File fileReference)
     {
-        var listOfURIs = new List<Intent>();
+        var listOfCaptureIntents = new List<Intent>();
         try
         {
             string timeStamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
@@ -876,26 +876,26 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
                 captureIntent.SetFlags(ActivityFlags.GrantWriteUriPermission);
                 captureIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
-                listOfURIs.Add(captureIntent);
+                listOfCaptureIntents.Add(captureIntent);
             }
         }
         catch (Exception e)
         {
             _logger.LogError(e, "failed to get list of intents for file input");
         }
-        return listOfURIs;
+        return listOfCaptureIntents;
     }
 
     List<Intent> CreateVideoCapture(Activity a, Intent i)
     {
         try
         {
-            var listOfURIs = CreateFileCaptures(a, i, "MP4", ".mp4", ref _selectedVideoFile);
-            foreach (var intent in listOfURIs)
+            var listOfCaptureIntents = CreateFileCaptures(a, i, "MP4", ".mp4", ref _selectedVideoFile);
+            foreach (var intent in listOfCaptureIntents)
             {
                 intent.PutExtra(MediaStore.ExtraVideoQuality, 1);
             }
-            return listOfURIs;
+            return listOfCaptureIntents;
         }
         catch (Exception e)
         {
@@ -990,7 +990,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
             if (this != null && this?.Source != null)
             {
                 var source = this.Source;
-                if (source is UrlWebViewSource sourceScouce1 && _webViewNavigationService.IsGartetroDomain(sourceScouce1.Url))
+                if (source is UrlWebViewSource urlSource && _webViewNavigationService.IsGartetroDomain(urlSource.Url))
                 {
                     try
                     {

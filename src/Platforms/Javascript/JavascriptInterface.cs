@@ -629,12 +629,12 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
 
             // The token is fetched right after registration, and an empty token is not sent, so
             // the page can get newPushToken later from OnPushTokenRefreshed.
-            var pushMessage = GetPushTokenAsync(Platform.CurrentActivity!).GetAwaiter().GetResult();
+            var pushTokenModel = GetPushTokenAsync(Platform.CurrentActivity!).GetAwaiter().GetResult();
             //To be sure we don't send an empty token to JavaScript
-            if (!string.IsNullOrEmpty(pushMessage?.PushToken))
+            if (!string.IsNullOrEmpty(pushTokenModel?.PushToken))
             {
                 //Send push token to JS
-                _nativeWebEventService.InvokeJavascriptMethodWithValue("push.newPushToken", pushMessage);
+                _nativeWebEventService.InvokeJavascriptMethodWithValue("push.newPushToken", pushTokenModel);
             }
         }
     }
@@ -649,8 +649,8 @@ public class JavascriptInterface : Java.Lang.Object, IJavascriptInterface, IGart
         LogMethodExecution(nameof(Push_GetToken));
 
         //Note that the "activity" is redundant, not used at all
-        var pushMessage = GetPushTokenAsync(activity).GetAwaiter().GetResult();
-        return pushMessage.ToJson();
+        var pushTokenModel = GetPushTokenAsync(activity).GetAwaiter().GetResult();
+        return pushTokenModel.ToJson();
     }
 
     /// <summary>

@@ -58,11 +58,11 @@ public sealed class ApplicationNavigationService : IApplicationNavigationService
                         var queryValues = HttpService.ParseQueryString(query);
                         if (queryValues.ContainsKey(queryToSearchFor))
                         {
-                            var requestedUri1 = _httpService.ConvertToUri(queryValues[queryToSearchFor]);
-                            if (requestedUri1 != null)
+                            var currentAppUri = _httpService.ConvertToUri(queryValues[queryToSearchFor]);
+                            if (currentAppUri != null)
                             {
-                                requestedUri1 = new Uri(requestedUri1.Scheme + "://" + requestedUri1.Host);
-                                _appService.SaveCurrentAppUri(requestedUri1);
+                                currentAppUri = new Uri(currentAppUri.Scheme + "://" + currentAppUri.Host);
+                                _appService.SaveCurrentAppUri(currentAppUri);
                             }
                         }
                     }
@@ -75,8 +75,8 @@ public sealed class ApplicationNavigationService : IApplicationNavigationService
                 // brand.
                 if (_webViewNavigationService.IsGartetroLoginDomain(requestedUri) && requestedPath == "/login/idserver")
                 {
-                    var requestedUri1 = new Uri(requestedUri.Scheme + "://" + requestedUri.Host);
-                    _appService.SaveCurrentAppUri(requestedUri1);
+                    var currentAppUri = new Uri(requestedUri.Scheme + "://" + requestedUri.Host);
+                    _appService.SaveCurrentAppUri(currentAppUri);
                 }
             }
         }

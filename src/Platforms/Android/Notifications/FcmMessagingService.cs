@@ -105,10 +105,10 @@ public class FcmMessagingService : FirebaseMessagingService
 	{
 		// Any state other than foreground, including visible but not focused, counts as
 		// background.
-		ActivityManager.RunningAppProcessInfo netAppProcessInfo = new();
-		ActivityManager.GetMyMemoryState(netAppProcessInfo);
+		ActivityManager.RunningAppProcessInfo appProcessInfo = new();
+		ActivityManager.GetMyMemoryState(appProcessInfo);
 
-		return netAppProcessInfo.Importance != Importance.Foreground;
+		return appProcessInfo.Importance != Importance.Foreground;
 	}
 
 	public override void OnNewToken(string token) => _applicationEventService.PushTokenRefreshed(token);

@@ -116,7 +116,7 @@ public class GartetroWebViewClient : WebViewClient
 				}
 				else
 				{
-					if (_gartetroWebView.NavigationStack.TryPeek(out var _url) && _url != url)
+					if (_gartetroWebView.NavigationStack.TryPeek(out var lastUrl) && lastUrl != url)
 					{
 						_gartetroWebView.NavigationStack.Push(url);
 					}
@@ -233,15 +233,15 @@ public class GartetroWebViewClient : WebViewClient
 				{
 					SslError? sslError = (SslError?)errorObject;
 					
-					var UrlDetails = $"(Url:{failingUrl})";
+					var errorMessage = $"(Url:{failingUrl})";
 					if (sslError.Certificate != null)
 					{
 						// When a certificate exists this replaces the URL part rather than adding
 						// to it.
-						UrlDetails = $",(IssuedBy:{sslError.Certificate.IssuedBy}),(IssuedTo:{sslError.Certificate.IssuedTo}),(ValidBefore:{sslError.Certificate?.ValidNotBeforeDate}),(ValidAfter:{sslError.Certificate?.ValidNotAfterDate})";
+						errorMessage = $",(IssuedBy:{sslError.Certificate.IssuedBy}),(IssuedTo:{sslError.Certificate.IssuedTo}),(ValidBefore:{sslError.Certificate?.ValidNotBeforeDate}),(ValidAfter:{sslError.Certificate?.ValidNotAfterDate})";
 					}
 
-					_logger.LogError(new Exception($"{sslError.PrimaryError} {UrlDetails}"), "SSl Error");
+					_logger.LogError(new Exception($"{sslError.PrimaryError} {errorMessage}"), "SSl Error");
 				}
 				catch (Exception ex)
 				{
@@ -288,14 +288,14 @@ public class GartetroWebViewClient : WebViewClient
 			var url = request!.Url.ToString();
 			var navigationType =
 				_webViewNavigationService.GetNavigationType(request.Url.ToString()!, view.Url, request.HasGesture);
-			var mode = false;
+			var isOverridingUrlLoading = false;
 			switch (navigationType)
 			{
 				case WebViewNavigationType.Stay:
-					mode = false;
+					isOverridingUrlLoading = false;
 					break;
 				case WebViewNavigationType.External:
-					mode = true;
+					isOverridingUrlLoading = true;
 					Uri uri = _httpService.ConvertToUri(url);
 					try
 					{
@@ -325,7 +325,7 @@ public class GartetroWebViewClient : WebViewClient
 					}
 					break;
 			}
-			return mode;
+			return isOverridingUrlLoading;
 		}
 		else if (request!.Url != null)
 		{

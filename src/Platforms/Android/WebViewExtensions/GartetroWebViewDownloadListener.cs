@@ -12,9 +12,9 @@ public class GartetroWebViewDownloadListener : Java.Lang.Object, IDownloadListen
 {
 	private GartetroWebView _gartetroWebView;
 
-	public GartetroWebViewDownloadListener(GartetroWebView advancedWebView)
+	public GartetroWebViewDownloadListener(GartetroWebView gartetroWebView)
 	{
-		_gartetroWebView = advancedWebView;
+		_gartetroWebView = gartetroWebView;
 	}
 
 	public void OnDownloadStart(string? url, string? userAgent, string? contentDisposition, string? mimetype, long contentLength)

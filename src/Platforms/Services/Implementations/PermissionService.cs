@@ -44,9 +44,9 @@ public class PermissionService : IPermissionService
     public bool HasPermission(Activity activity, string permission)
     {
         // Checked against the application context rather than the activity itself.
-        var listPermission = ContextCompat.CheckSelfPermission(activity.ApplicationContext!, permission);
+        var permissionStatus = ContextCompat.CheckSelfPermission(activity.ApplicationContext!, permission);
 
-        return listPermission == global::Android.Content.PM.Permission.Granted;
+        return permissionStatus == global::Android.Content.PM.Permission.Granted;
     }
     /// <summary>
     /// An empty list returns true.
@@ -55,8 +55,8 @@ public class PermissionService : IPermissionService
     {
         foreach (string permission in permissions)
         {
-            var permiso = ContextCompat.CheckSelfPermission(activity.ApplicationContext!, permission);
-            if (permiso != global::Android.Content.PM.Permission.Granted)
+            var permissionStatus = ContextCompat.CheckSelfPermission(activity.ApplicationContext!, permission);
+            if (permissionStatus != global::Android.Content.PM.Permission.Granted)
             {
                 // Stops at the first denied permission.
                 return false;
