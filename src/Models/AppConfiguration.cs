@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Graphics;
 using Gartetro.Native.Utilities;
@@ -60,25 +59,19 @@ public class AppConfiguration
 
     public AppConfiguration()
     {
-        const int size = 10;
-        var validExternalDomains = new List<string>(size);
-        // The list is sized up front and filled through a span. The size must equal the number of
-        // entries below: one more entry throws, and one fewer leaves a null slot.
-        CollectionsMarshal.SetCount(validExternalDomains, size);
-        Span<string> data = CollectionsMarshal.AsSpan(validExternalDomains);
-        int i = 0;
-        data[i] = "login.onmicrosoft.com"; i++;
-        data[i] = "login.microsoftonline.com"; i++;
-        data[i] = "passwordreset.microsoftonline.com"; i++;
-        data[i] = "sts.customer-a.example"; i++;
-        data[i] = "sts.customer-b.example"; i++;
-        data[i] = "sso.customer-c.example"; i++;
-        data[i] = "adfs.customer-d.example"; i++;
-        data[i] = "sts.customer-c.example"; i++;
-        data[i] = "adfs.customer-e.example"; i++;
-        data[i] = "sso.customer-f.example"; i++;
-
-        ValidExternalDomains = validExternalDomains;
+        ValidExternalDomains =
+        [
+            "login.onmicrosoft.com",
+            "login.microsoftonline.com",
+            "passwordreset.microsoftonline.com",
+            "sts.customer-a.example",
+            "sts.customer-b.example",
+            "sso.customer-c.example",
+            "adfs.customer-d.example",
+            "sts.customer-c.example",
+            "adfs.customer-e.example",
+            "sso.customer-f.example",
+        ];
         LoginCallbackUriParam = "redirect_uri";
     }
 }

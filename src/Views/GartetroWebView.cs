@@ -178,8 +178,7 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
             {
                 if (startupUrl is UrlWebViewSource startupUrlSource)
                 {
-                    var viewModelSource = ((UrlWebViewSource)_viewModel.Source);
-                    if (_webViewNavigationService.IsUriEqual(startupUrlSource, viewModelSource))
+                    if (_webViewNavigationService.IsUriEqual(startupUrlSource, _viewModel.Source))
                     {
                         platformWebView.LayoutParameters = new Android.Widget.RelativeLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
                         platformWebView.LoadUrl(startupUrlSource.Url);
@@ -260,11 +259,10 @@ public class GartetroWebView : Microsoft.Maui.Controls.WebView
         // application cookies may be needed to successfully call requests
         try
         {
-            var cookies = CookieManager.Instance;
-            var host = cookies.GetCookie(fromUrl);
-            if (!string.IsNullOrWhiteSpace(host))
+            var cookie = CookieManager.Instance.GetCookie(fromUrl);
+            if (!string.IsNullOrWhiteSpace(cookie))
             {
-                request.AddRequestHeader("Cookie", host);
+                request.AddRequestHeader("Cookie", cookie);
             }
         }
         catch (Exception e)

@@ -319,10 +319,10 @@ public class BiometricAuthenticationService : IBiometricAuthenticationService
     /// same holds for storage names.
     /// </summary>
     private static string GetKeyName(string userToken) =>
-       $"{"BIOMETRIC_SECRET_KEY"}_{userToken}".ToUpper();
+       $"BIOMETRIC_SECRET_KEY_{userToken}".ToUpper();
 
     private static string GetStorageKeyName(string userToken) =>
-        $"{"BIOMETRIC_STORAGE_KEY"}_{userToken}".ToUpper();
+        $"BIOMETRIC_STORAGE_KEY_{userToken}".ToUpper();
 
     private static KeyStore GetKeyStore()
     {

@@ -25,7 +25,6 @@ public class AppService : IAppService
     {
         _logger = logger;
 
-        var platformPushToken = PushTokenType.Android;
         _appInfo = new GartetroAppInfo
         {
             AppVersion = AppInfo.VersionString,
@@ -42,7 +41,7 @@ public class AppService : IAppService
                                    | NotificationFeatures.DataNotification
                                    | NotificationFeatures.VisibleDataNotification
                                    | NotificationFeatures.DeliveryReports,
-            PushTokenType = platformPushToken
+            PushTokenType = PushTokenType.Android
         };
     }
 

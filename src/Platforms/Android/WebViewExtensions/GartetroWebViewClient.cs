@@ -303,10 +303,8 @@ public class GartetroWebViewClient : WebViewClient
 						// the platform launcher.
 						if (uri.Scheme == "http" || uri.Scheme == "https")
 						{
-							global::Android.Net.Uri uri1 = global::Android.Net.Uri.Parse(uri.ToString())!;
-							global::Android.Content.Intent intent = new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, uri1)!;
-							global::Android.Content.ActivityFlags flags = global::Android.Content.ActivityFlags.NewTask | global::Android.Content.ActivityFlags.ClearTop;
-							intent.SetFlags(flags);
+							global::Android.Content.Intent intent = new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, global::Android.Net.Uri.Parse(uri.ToString()));
+							intent.SetFlags(global::Android.Content.ActivityFlags.NewTask | global::Android.Content.ActivityFlags.ClearTop);
 							(Platform.CurrentActivity ?? Application.Context).StartActivity(intent);
 						}
 						else

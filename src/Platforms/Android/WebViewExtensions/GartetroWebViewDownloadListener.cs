@@ -1,5 +1,4 @@
 using Android.Webkit;
-using _URLUtil = Android.Webkit.URLUtil;
 using Gartetro.Native.Views;
 
 namespace Gartetro.Native.Platforms.Android.WebViewExtensions;
@@ -19,7 +18,7 @@ public class GartetroWebViewDownloadListener : Java.Lang.Object, IDownloadListen
 
 	public void OnDownloadStart(string? url, string? userAgent, string? contentDisposition, string? mimetype, long contentLength)
 	{
-		string? suggestedFileName = _URLUtil.GuessFileName(url, contentDisposition, mimetype);
+		string? suggestedFileName = URLUtil.GuessFileName(url, contentDisposition, mimetype);
 
 		// Runs off the calling thread so the callback returns at once; faults in the task are not
 		// observed.
